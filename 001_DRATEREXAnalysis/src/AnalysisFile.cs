@@ -1478,6 +1478,7 @@ namespace DRATEREX.Analysis
                             {
                                 evt.iLen = (UInt16)len;
                                 evt.iType = ET_HI;
+                                evt.BlockID = (Byte)GetFlowBlock().First(T => T.Value > evt.iStart).Key;
                                 EventList.Add(evt);
                                 // After a match, the outer scan resumes after the end breath so
                                 // that events never overlap.
@@ -1679,6 +1680,7 @@ namespace DRATEREX.Analysis
                         else
                         {
                             EventList.Clear();
+                                int offset = BlockList.Where(T => T.ID < section).Sum(T => T.PressList.Count);
                                 List<TEvent> evEvents = new List<TEvent>();
                                 evsFile.FindEvents(section, ref evEvents);
 
@@ -1690,6 +1692,7 @@ namespace DRATEREX.Analysis
                                         for (int j = 0; j < evEvents.Count; j++)
                                         {
                                             evt = evEvents[j];
+                                            evt.iStart = evt.iStart - offset;
                                             EventList.Add(evt);
                                         }
                                     }
@@ -1706,7 +1709,7 @@ namespace DRATEREX.Analysis
                 }
 
                 GetInspExpPress();
-                GetAI();
+                GetAI(section);
 
                 SetMaskState();
             }
@@ -1748,8 +1751,8 @@ namespace DRATEREX.Analysis
                                     {
                                         evt = evEvents[j];
                                         // Stored V3 events use whole-recording sample indexes and
-                                        // are shifted into the section's own indexes. The 10 Hz
-                                        // branch above stores and uses them unshifted.
+                                        // are shifted into the section's own indexes, as in the
+                                        // 10 Hz branch above.
                                         evt.iStart = evt.iStart - offset;
                                         EventList.Add(evt);
                                     }
@@ -2059,6 +2062,7 @@ namespace DRATEREX.Analysis
         {
             int offset = 0;
             OximeterList = new List<Oximeter>();
+            DrawPulseLineList = new List<float>();
             if (section == 0)
             {
                 for (int j = 0; j < BlockList.Count; j++)
@@ -2074,18 +2078,14 @@ namespace DRATEREX.Analysis
                         }
                         Oximeter Temp = tblockinfo.OximeterList[k];
                         // If the pulse line lags a record's start by more than 100 samples, it is
-                        // padded with zeros up to that start, and that record's waveform points
-                        // are not appended. Otherwise the points are appended right after the
-                        // existing ones, regardless of the record's exact start.
+                        // padded with zeros up to that start. The record's waveform points are
+                        // then appended right after the existing ones.
                         if (DrawPulseLineList.Count < Temp.Start - 100)
                         {
                             float[] emptyArray = new float[Temp.Start - DrawPulseLineList.Count];
                             DrawPulseLineList.AddRange(emptyArray);
                         }
-                        else
-                        {
-                            DrawPulseLineList.AddRange(Temp.PulseLineList);
-                        }
+                        DrawPulseLineList.AddRange(Temp.PulseLineList);
                         OximeterList.Add(Temp);
                     }
                 }
@@ -2115,10 +2115,7 @@ namespace DRATEREX.Analysis
                         float[] emptyArray = new float[Temp.Start - DrawPulseLineList.Count];
                         DrawPulseLineList.AddRange(emptyArray);
                     }
-                    else
-                    {
-                        DrawPulseLineList.AddRange(Temp.PulseLineList);
-                    }
+                    DrawPulseLineList.AddRange(Temp.PulseLineList);
                     OximeterList.Add(Temp);
                 }
 
@@ -2447,6 +2444,10 @@ namespace DRATEREX.Analysis
                     }
                 }
             }
+                // The last breath has no next inspiration, so it is dropped as the older variant
+                // does.
+                if (BreathList.Count > 0)
+                BreathList.Remove(BreathList[BreathList.Count - 1]);
                 List<int> removeIndex = new List<int>();
                 // Breaths with volume 10 or less are removed from index 2 onward, and each one's
                 // predecessor is extended to the following inspiration. Removing from the back
@@ -2628,7 +2629,7 @@ namespace DRATEREX.Analysis
         /// <summary>
         /// 统计分析结果及相关信息
         /// </summary>
-        public void GetAI()
+        public void GetAI(int section = 0)
         {
             mOSACount = 0;
             mCSACount = 0;
@@ -2680,7 +2681,7 @@ namespace DRATEREX.Analysis
             }
             if (mDuration > 0)
             {
-                List<TBlockInfo> flowBlock = BlockList.Where(T => !(T.ID == BlankID)).ToList();
+                List<TBlockInfo> flowBlock = BlockList.Where(T => !(T.ID == BlankID) && (section == 0 || T.ID == section)).ToList();
                 if(flowBlock!=null && flowBlock.Count > 0)
                 {
                     int flowCount = flowBlock.Sum(T => T.FlowBaseList.Count);

@@ -1265,6 +1265,7 @@ namespace DRATEREX.Analysis
                             {
                                 evt.iLen = (UInt16)Count;
                                 evt.iType = ET_HI;
+                                evt.BlockID = (byte)GetFlowBlock().First(T => T.Value > evt.iStart).Key;
                                 this.EventList.Add(evt);
                                 // The scan resumes after the end of the event, so hypopneas never
                                 // overlap.
@@ -1449,7 +1450,7 @@ namespace DRATEREX.Analysis
                 }
 
                 this.GetInspExpPress();
-                this.GetAI();
+                this.GetAI(section);
                 SetMaskState();
             }
             if (HZ == 100)//V3
@@ -1751,6 +1752,7 @@ namespace DRATEREX.Analysis
         public void CalOximeter(int section)
         {
             OximeterList = new List<Oximeter>();
+            DrawPulseLineList = new List<float>();
             TBlockInfo blockItem;
             Oximeter oxItem;
             int blankNum = 0, breathItemCount;
@@ -2249,7 +2251,7 @@ namespace DRATEREX.Analysis
             }
         }
 
-        public void GetAI()
+        public void GetAI(int section = 0)
         {
             this.mOSACount = 0;
             this.mCSACount = 0;
@@ -2303,7 +2305,7 @@ namespace DRATEREX.Analysis
             }
             if (this.mDuration > 0)
             {
-                List<TBlockInfo> blockList = this.BlockList.Where(T => !(T.ID == this.BlankID)).ToList();
+                List<TBlockInfo> blockList = this.BlockList.Where(T => !(T.ID == this.BlankID) && (section == 0 || T.ID == section)).ToList();
                 if (blockList != null && blockList.Count > 0)
                 {
                     int allBreath = blockList.Sum(T => T.FlowBaseList.Count);
