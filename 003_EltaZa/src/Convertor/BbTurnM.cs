@@ -10,6 +10,13 @@ namespace EltaZa.Convertor
     /// </summary>
     partial class BbTurnM : IValueConverter
     {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            // A size in bytes, such as AnalyseData.FileSize, shown in M: 1572864 gives "1.50M".
+            if (value == null || value.ToString() == "") return "";
+            return (System.Convert.ToDouble(value) / 1024 / 1024).ToString("0.00") + "M";
+        }
+
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             // Only one-way binding is supported: ConvertBack ignores the value and returns the

@@ -1,7 +1,6 @@
 using DRATEREX.Analysis;
 using EltaZa.Helper;
 using EltaZa.Libs;
-using EltaZa.ViewControl.RealTime;
 using EltaZa.Views;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Messaging;

@@ -1,7 +1,7 @@
 using EltaZa.Views;
 using DP.DBUtility;
 using DRATEREX.Model;
-
+using EltaZa.Libs;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;

@@ -11,7 +11,6 @@ using System.Windows.Controls.Primitives;
 using EltaZa.Helper;
 using EltaZa.Libs;
 using EltaZa.ViewModel.SignInView;
-using EltaZa.ViewModel.SignInView.LongRange;
 using Dos.Common;
 using DRATEREX.Model;
 using GalaSoft.MvvmLight.Messaging;
