@@ -81,10 +81,10 @@ namespace EltaZa.Helper
                     while (dataLength > 0)
                     {
                         fs.Write(buffer, 0, dataLength);
-                        dataLength = resStream.Read(buffer, 0, 1024);
-                        // The count is increased by the size of the next read, not the block just
-                        // written. The total still matches once the final read returns 0.
+                        // The count is increased by the block just written, so the total matches
+                        // the file once the final read returns 0.
                         currentLength += dataLength;
+                        dataLength = resStream.Read(buffer, 0, 1024);
                         long long_Percentage = (currentLength * 100) / FileLength;
                         // Percent is based on the full file size, so a resumed download starts
                         // partway. For example, 512 of 1024 bytes gives 50.0. A FileSize of 0
