@@ -1,4 +1,5 @@
 using DRATEREX.Analysis;
+using EltaZa.Libs;
 using System;
 using System.IO;
 using System.Linq;
@@ -27,6 +28,8 @@ namespace EltaZa.Views
             {
                 analysisFile.AnalysisData(path);
             }
+            // The file joins the recent-files list that OpenRecordModel shows.
+            Utils.SetRecord(path);
             Closed += (s, e) => analysisFile.Dispose();
             sectionBox.SelectedIndex = 0;
         }
