@@ -1,6 +1,5 @@
 using DRATEREX.Model;
 using Dos.Common;
-using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
