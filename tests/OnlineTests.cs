@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -43,6 +44,16 @@ namespace EltaZa.Tests
                 Assert.True(reply.IsSuccessStatusCode);
             }
             return WebApi.GetAnalyseDatas($" EquipSN='{sn}' AND fileName='{fileName}'").Single();
+        }
+
+        [Fact]
+        public void ConnectionCheckAsksTheConfiguredCloud()
+        {
+            // EltaZa.exe.config, built from the program's App.config, names the same cloud.
+            var settings = ConfigurationManager.OpenExeConfiguration(typeof(Utils).Assembly.Location).AppSettings.Settings;
+            Assert.Equal(ConfigurationManager.AppSettings["WebApi"], settings["WebApi"].Value);
+            Assert.NotNull(settings["UploadPath"]);
+            Assert.True(Utils.IsInternetAvai());
         }
 
         [Fact]

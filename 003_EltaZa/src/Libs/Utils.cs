@@ -263,7 +263,7 @@ namespace EltaZa.Libs
                 // Only a DNS lookup is made, so a cached or local resolution can return true
                 // without real connectivity. Exceptions other than SocketException pass to the
                 // caller.
-                System.Net.Dns.GetHostEntry("www.vendor.example");
+                System.Net.Dns.GetHostEntry(new Uri(System.Configuration.ConfigurationManager.AppSettings["WebApi"]).Host);
                 return true;
             }
             catch (System.Net.Sockets.SocketException)
@@ -282,7 +282,7 @@ namespace EltaZa.Libs
         {
             try
             {
-                System.Net.Dns.GetHostEntry("www.vendor.example");
+                System.Net.Dns.GetHostEntry(new Uri(System.Configuration.ConfigurationManager.AppSettings["WebApi"]).Host);
                 return true;
             }
             catch (System.Net.Sockets.SocketException)

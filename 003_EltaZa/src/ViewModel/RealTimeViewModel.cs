@@ -378,9 +378,9 @@ namespace EltaZa.ViewModel
 
             int m = 0;
             int ML = ArTemp2.Length;
-            // Stops while fewer than five bytes remain, so a frame ending exactly at the last byte
-            // is never read.
-            while (m < ML - 4)
+            // Stops once fewer than four bytes remain, so only a partial frame at the end is left
+            // unread.
+            while (m + 3 < ML)
             {
                 RTData[0] = ArTemp2[m];
                 RTData[1] = ArTemp2[m + 1];
