@@ -76,14 +76,14 @@ namespace EltaZa.Tests
         [Fact]
         public void S1SectionShowsItsOwnEventsAndIndex()
         {
-            string path = Recordings.S1Night(dir, "17032023.ds", 2);
+            string path = Recordings.S1Night(dir, "17032023.ds", 2, 420);
             using (var file = new AnalysisFile { isDetailsView = true })
             {
                 file.AnalysisData(path);
                 Assert.Equal(3, file.BlockList.Count);
 
                 file.AnalysisData(3);
-                Assert.Equal(new DateTime(2023, 3, 15, 22, 36, 0), file.startTime);
+                Assert.Equal(new DateTime(2023, 3, 15, 22, 43, 0), file.startTime);
                 TEvent evt = Assert.Single(file.EventList);
                 Assert.InRange(evt.iStart, 0, file.DrawPressList.Length - 1);
 

@@ -31,14 +31,15 @@ namespace EltaZa.Tests
             return w.Off(start.AddSeconds(seconds));
         }
 
-        public static string S1Night(string dir, string name = "15032023.ds", int sessions = 1)
+        /// <summary>S1 sessions of 6 minutes from 22:30, each gap seconds after the one before ends.</summary>
+        public static string S1Night(string dir, string name = "15032023.ds", int sessions = 1, int gap = 0)
         {
             var w = new RecordingWriter();
             DateTime start = new DateTime(2023, 3, 15, 22, 30, 0);
             for (int s = 0; s < sessions; s++)
             {
                 w.S1Session(start, 360);
-                start = start.AddSeconds(360);
+                start = start.AddSeconds(360 + gap);
             }
             string path = Path.Combine(dir, name);
             w.Save(path);

@@ -1680,7 +1680,7 @@ namespace DRATEREX.Analysis
                         else
                         {
                             EventList.Clear();
-                                int offset = BlockList.Where(T => T.ID < section).Sum(T => T.PressList.Count);
+                                int offset = BlockList.TakeWhile(T => T.ID != section).Sum(T => T.PressList.Count);
                                 List<TEvent> evEvents = new List<TEvent>();
                                 evsFile.FindEvents(section, ref evEvents);
 

@@ -601,7 +601,7 @@ namespace EltaZa.ViewModel
                                     caseString.InspPress = analysisFile.InspPresAvg / 10.0;
                                     caseString.ExpPress = analysisFile.ExpPresAvg / 10.0;
                                     caseString.Path = f.FullName;
-                                    caseString.LeakageAvg = analysisFile.LeakageAvg / 10;
+                                    caseString.LeakageAvg = analysisFile.LeakageAvg / 10f;
                                     // MaskFitState is used as a key into the application
                                     // resources, so the row gets the text for the current
                                     // language.
@@ -637,7 +637,11 @@ namespace EltaZa.ViewModel
 
             if (errorMsg != "")
             {
-                MyMessageBox.Show(Application.Current.Resources["tips10"].ToString() + "\n" + errorMsg);
+                // The list is parsed on a pool thread, and a window can only open on the UI thread.
+                Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, new ThreadStart(delegate
+                {
+                    MyMessageBox.Show(Application.Current.Resources["tips10"].ToString() + "\n" + errorMsg);
+                }));
             }
             // The sort must come before the filter: the list is newest first, so index 0 opens the
             // newest month.
