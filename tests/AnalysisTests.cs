@@ -32,6 +32,18 @@ namespace EltaZa.Tests
                 Assert.All(file.BreathList, b => Assert.True(b.iNextInsp > b.iInsp));
                 Assert.InRange(file.IE_Avg, 10, 20);
             }
+
+            // A night that stays above 10 cmH2O reports its own minimum.
+            var w = new RecordingWriter();
+            DateTime start = new DateTime(2023, 3, 16, 22, 30, 0);
+            w.On(start).Param(4, 0).Param(5, 120);
+            for (int i = 0; i < 3600; i++) w.S1Sample(120, 300 + 200 * Math.Sin(2 * Math.PI * i / 40));
+            w.Off(start.AddSeconds(360)).Save(Path.Combine(dir, "16032023.ds"));
+            using (var file = new AnalysisFile { isDetailsView = false })
+            {
+                file.AnalysisData(Path.Combine(dir, "16032023.ds"));
+                Assert.Equal(120, file.PressMin);
+            }
         }
 
         [Fact]
@@ -70,6 +82,13 @@ namespace EltaZa.Tests
                 Assert.Equal(1, file.mHICount);
                 Assert.Equal(wholeAhi, file.mAHI);
                 Assert.Equal(file.DrawPressList.Length, file.DrawPulseLineList.Count);
+            }
+            // The case list's reader keeps no detail curves and still shows a section.
+            using (var file = new AnalysisFile { isDetailsView = false })
+            {
+                file.AnalysisV3Data(path);
+                file.AnalysisData(1);
+                Assert.Equal(1, file.mHICount);
             }
         }
 

@@ -256,9 +256,10 @@ namespace DRATEREX.Analysis
             {
                 sfStream.Read(bynumber, 0, 2);
                 // A file whose first byte is 0xAA or 0x55 produces no blocks here and skips the
-                // smoothing and AnalysisData(0) steps below.
+                // smoothing and AnalysisData(0) steps below. The file is closed first.
                 if (bynumber[0] == 0xAA || bynumber[0] == 0x55)
                 {
+                    sfStream.Close();
                     return;
                 }
                 // The two probe bytes are re-read as part of the first page.
@@ -1471,10 +1472,9 @@ namespace DRATEREX.Analysis
                         if(bc>30 && bc<70)
                         {
                             int len = V3BreathList[m].V3Start - evt.iStart;
-                            // Integer division means len must be at least 1000 samples, which is
-                            // 10 s at 100 Hz. For example, 999 samples give 9, which fails the
-                            // test.
-                            if ((len / 100) > 9.5)
+                            // len must be over 950 samples, which is 9.5 s at 100 Hz. For example,
+                            // 999 samples give 9.99, which passes the test.
+                            if ((len / 100.0) > 9.5)
                             {
                                 evt.iLen = (UInt16)len;
                                 evt.iType = ET_HI;
@@ -1590,9 +1590,9 @@ namespace DRATEREX.Analysis
                     ShowBlockInfo = BlockList[0];
                 }
 
-                // CalPress rebuilds the histograms, and CalIsnpExp rebuilds BreathList before the
-                // events and statistics below read it.
-                CalPress(DrawPressList);
+                // CalPress rebuilds the histograms from the recorded samples, not the page padding,
+                // and CalIsnpExp rebuilds BreathList before the events and statistics below read it.
+                CalPress(DrawPressList.Take(pressCount).ToArray());
                 if (HZ == FF_ID_PARAM_BackRate)
                     CalIsnpExp(DrawFlowList.ToArray(), Flow_f.ToArray(), FlowBase_f.ToArray());
 
@@ -1628,11 +1628,11 @@ namespace DRATEREX.Analysis
                 {
                     ShowBlockInfo.FlowBaseList.CopyTo(DrawFlowBaseList, 0);
                 }
-                if (ShowBlockInfo.PCList!=null)
+                if (isDetailsView && ShowBlockInfo.PCList!=null)
                 {
                     ShowBlockInfo.PCList.CopyTo(DrawPCList, 0);
                 }
-                if(ShowBlockInfo.iModelList != null)
+                if(isDetailsView && ShowBlockInfo.iModelList != null)
                 {
                     ShowBlockInfo.iModelList.CopyTo(DrawLineColorList, 0);
                 }
@@ -2279,7 +2279,7 @@ namespace DRATEREX.Analysis
             PressBar = new int[301];
             PressCount = new int[301];
             PressAvg = 0;
-            PressMin = 100;
+            PressMin = 300;
             PressMax = 0;
             int count = prList.Count();
             int pres;

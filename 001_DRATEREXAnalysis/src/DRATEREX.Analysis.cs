@@ -196,11 +196,12 @@ namespace DRATEREX.Analysis
             {
                 sfStream.Read(firstBytes, 0, 2);
 
-                // A first byte of 0xaa or 0x55 marks a command file. This path returns before the
-                // stream is closed and before any analysis runs.
+                // A first byte of 0xaa or 0x55 marks a command file. This path closes the stream and
+                // returns before any analysis runs.
                 if (firstBytes[0] == 0xaa || firstBytes[0] == 0x55)
                 {
                     //CMD文件
+                    sfStream.Close();
                     return;
                 }
 
@@ -1261,7 +1262,7 @@ namespace DRATEREX.Analysis
                         if (tempPercentage > 30 && tempPercentage < 70)
                         {
                             int Count = V3BreathList[j].V3Start - evt.iStart;
-                            if (Count / 100 > 5)
+                            if (Count / 100.0 > 5)
                             {
                                 evt.iLen = (UInt16)Count;
                                 evt.iType = ET_HI;
@@ -1359,7 +1360,7 @@ namespace DRATEREX.Analysis
                 {
                     ShowBlockInfo = this.BlockList[0];
                 }
-                this.CalPress(this.DrawPressList);
+                this.CalPress(this.DrawPressList.Take(blankNum).ToArray());
 
                 if (HZ == FF_ID_PARAM_BackRate)
                     this.CalIsnpExp(this.DrawFlowList.ToArray(), this.Flow_f.ToArray(), this.FlowBase_f.ToArray());
@@ -1933,7 +1934,7 @@ namespace DRATEREX.Analysis
             PressBar = new int[301];
             PressCount = new int[301];
             PressAvg = 0;
-            PressMin = 100;
+            PressMin = 300;
             PressMax = 0;
             int count = (int)prList.Count();
             int pr;
