@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
 using DRATEREX.Analysis;
 using DRATEREX.Model;
 using Xunit;
@@ -196,6 +197,15 @@ namespace EltaZa.Tests
             Assert.Equal(1, data.UseState);
             data.EndTime = DateTime.Now;
             Assert.Equal(2, data.UseState);
+
+            // The contract goes through the data contract serializer, and the state follows EndTime.
+            var serializer = new DataContractSerializer(typeof(AnalyseData));
+            using (var stream = new MemoryStream())
+            {
+                serializer.WriteObject(stream, data);
+                stream.Position = 0;
+                Assert.Equal(2, ((AnalyseData)serializer.ReadObject(stream)).UseState);
+            }
         }
     }
 }

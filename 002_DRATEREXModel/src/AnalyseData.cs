@@ -81,9 +81,9 @@ namespace DRATEREX.Model
         [DataMember]
         public virtual int UseState
         {
-            // Computed from EndTime on every read and has no setter. DataContractSerializer writes
-            // it out, but deserializing needs a setter, so a sent value is not restored on the
-            // receiving side and is derived again there from EndTime.
+            // Computed from EndTime on every read. The setter lets DataContractSerializer handle
+            // the member; it ignores the value, so a sent value is not restored on the receiving
+            // side and is derived again there from EndTime.
             get
             {
                 // A null EndTime or the default DateTime.MinValue both count as still recording
@@ -93,6 +93,7 @@ namespace DRATEREX.Model
                 // An EndTime was set, so recording has stopped.
                 return 2;
             }
+            private set { }
         }
         #endregion Model
     }
