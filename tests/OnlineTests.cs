@@ -126,6 +126,22 @@ namespace EltaZa.Tests
             Assert.True(progress.First() > 100.0 * 5000 / night.Length);
             Assert.Equal(100, progress.Last());
             Assert.Equal(night, File.ReadAllBytes(local));
+
+            // An unknown recording is reported through the error delegate.
+            new AnalyseDataHelper().AddToDownList("missing", errors.Add, progress.Add);
+            Assert.Single(errors);
+
+            // The queued download reports its row's progress, and an unknown one its error.
+            File.Delete(local);
+            var done = new ManualResetEventSlim();
+            var failed = new ManualResetEventSlim();
+            new AnalyseDataHelper().AddToDownListAsyn("missing", 0, (row, percent) => { }, e => failed.Set());
+            new AnalyseDataHelper().AddToDownListAsyn(data.AnalyseId, 3, (row, percent) => { if (row == 3 && percent == 100) done.Set(); }, errors.Add);
+            Assert.True(failed.Wait(10000));
+            Assert.True(done.Wait(10000));
+            for (int i = 0; i < 50 && AnalyseDataHelper.AnalyseDataDownList.Contains(data.AnalyseId); i++) Thread.Sleep(100);
+            Assert.Equal(night, File.ReadAllBytes(local));
+            Assert.DoesNotContain("missing", AnalyseDataHelper.AnalyseDataDownList);
         }
 
         [Fact]
@@ -157,6 +173,8 @@ namespace EltaZa.Tests
             File.WriteAllText(report, "report");
             var done = new ManualResetEventSlim();
 
+            // Without a stream there is nothing to send.
+            new AnalyseDataHelper().UploadReportFile("a1", userId);
             new AnalyseDataHelper().UploadReportFile("a1", userId, File.OpenRead(report), (file, percent) => { if (percent == 100) done.Set(); });
 
             Assert.True(done.Wait(10000));

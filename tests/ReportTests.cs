@@ -52,13 +52,16 @@ namespace EltaZa.Tests
                 {
                     // CaseListView.Test1's cell paragraph (its class needs WPF to load).
                     var paragraph = new Aspose.Words.Paragraph(tb1.Document);
-                    paragraph.ParagraphFormat.Style.Font.Name = "微软雅黑";
-                    paragraph.ParagraphFormat.Style.Font.Size = 9;
                     paragraph.ParagraphFormat.LineSpacing = 18;
                     paragraph.ParagraphFormat.Alignment = Aspose.Words.ParagraphAlignment.Center;
                     paragraph.AppendChild(new Aspose.Words.Run(tb1.Document, c < 2 ? nights[n][c] : "v" + c));
                     tb1.Rows[n + 1].Cells[c].RemoveAllChildren();
                     tb1.Rows[n + 1].Cells[c].AppendChild(paragraph);
+                }
+                foreach (Aspose.Words.Run run in tb1.Rows[n + 1].GetChildNodes(Aspose.Words.NodeType.Run, true))
+                {
+                    run.Font.Name = "微软雅黑";
+                    run.Font.Size = 9;
                 }
             }
             word.Execute(new Dictionary<string, string> { { "name", "Li Ming" }, { "avgP95", "9.8" }, { "a_time4", "2.75" } });

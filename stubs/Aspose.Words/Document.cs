@@ -18,7 +18,8 @@ namespace Aspose.Words
 
     public enum NodeType
     {
-        Table
+        Table,
+        Run
     }
 
     public enum ParagraphAlignment
@@ -54,6 +55,14 @@ namespace Aspose.Words
         {
             Element.AppendChild(node.Element);
             return node;
+        }
+
+        public NodeCollection GetChildNodes(NodeType type, bool isDeep)
+        {
+            IEnumerable<OpenXmlElement> found = isDeep ? Element.Descendants() : Element.Elements();
+            return new NodeCollection(type == NodeType.Table
+                ? found.OfType<W.Table>().Select(t => (Node)new Tables.Table(Document, t))
+                : found.OfType<W.Run>().Select(r => (Node)new Run(Document, r)));
         }
 
         /// <summary>Removes the content; an element's own properties stay.</summary>
@@ -99,12 +108,6 @@ namespace Aspose.Words
         internal W.Body Body => Package.MainDocumentPart.Document.Body;
 
         public MailMerge MailMerge => new MailMerge(this);
-
-        public NodeCollection GetChildNodes(NodeType type, bool isDeep)
-        {
-            IEnumerable<W.Table> tables = isDeep ? Body.Descendants<W.Table>() : Body.Elements<W.Table>();
-            return new NodeCollection(tables.Select(t => (Node)new Tables.Table(this, t)));
-        }
 
         public void Save(string fileName, SaveFormat format)
         {

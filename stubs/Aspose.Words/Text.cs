@@ -12,21 +12,20 @@ namespace Aspose.Words
         }
 
         public ParagraphFormat ParagraphFormat { get; }
-
-        /// <summary>A run takes the paragraph's font.</summary>
-        public override Node AppendChild(Node node)
-        {
-            if (node is Run)
-                node.Element.PrependChild(ParagraphFormat.Style.Font.RunProperties());
-            return base.AppendChild(node);
-        }
     }
 
     public class Run : Node
     {
-        public Run(Document doc, string text) : base(doc, new W.Run(new W.Text(text ?? "") { Space = SpaceProcessingModeValues.Preserve }))
+        public Run(Document doc, string text) : this(doc, new W.Run(new W.Text(text ?? "") { Space = SpaceProcessingModeValues.Preserve }))
         {
         }
+
+        internal Run(Document doc, W.Run run) : base(doc, run)
+        {
+            Font = new Font(run);
+        }
+
+        public Font Font { get; }
     }
 
     public class ParagraphFormat
@@ -41,8 +40,6 @@ namespace Aspose.Words
         }
 
         private W.ParagraphProperties Properties => paragraph.ParagraphProperties ?? (paragraph.ParagraphProperties = new W.ParagraphProperties());
-
-        public Style Style { get; } = new Style();
 
         /// <summary>Line spacing in points, exact.</summary>
         public double LineSpacing
@@ -67,26 +64,27 @@ namespace Aspose.Words
         }
     }
 
-    public class Style
-    {
-        public Font Font { get; } = new Font();
-    }
-
+    /// <summary>The font of one run, kept in its run properties.</summary>
     public class Font
     {
-        public string Name { get; set; }
+        private readonly W.Run run;
+
+        internal Font(W.Run run)
+        {
+            this.run = run;
+        }
+
+        private W.RunProperties Properties => run.RunProperties ?? (run.RunProperties = new W.RunProperties());
+
+        public string Name
+        {
+            set => Properties.RunFonts = new W.RunFonts { Ascii = value, HighAnsi = value, EastAsia = value };
+        }
 
         /// <summary>Points.</summary>
-        public double Size { get; set; }
-
-        internal W.RunProperties RunProperties()
+        public double Size
         {
-            var props = new W.RunProperties();
-            if (Name != null)
-                props.Append(new W.RunFonts { Ascii = Name, HighAnsi = Name, EastAsia = Name });
-            if (Size > 0)
-                props.Append(new W.FontSize { Val = ((int)(Size * 2)).ToString() });
-            return props;
+            set => Properties.FontSize = new W.FontSize { Val = ((int)(value * 2)).ToString() };
         }
     }
 }

@@ -12,7 +12,7 @@ namespace EltaZa.Convertor
         {
             // The literal labels here are fixed and do not follow the language resources. "0" is
             // male, and any other non-empty value is female.
-            if (value == null || value=="") return "";
+            if (value == null || value.ToString() == "") return "";
 
             return value.ToString() == "0" ? "男" : "女";
         }

@@ -12,8 +12,8 @@ namespace EltaZa.Convertor
             CultureInfo culture)
         {
             string path = Utils.GetLanguagePath();
-            // A null value throws here, because there is no null check, unlike the other
-            // converters.
+            // A null value, like any code other than "1" or "2", displays as empty.
+            if (value == null) return "";
             if (value.ToString() == "1")
             {
                 return Application.Current.Resources["inUse"].ToString();

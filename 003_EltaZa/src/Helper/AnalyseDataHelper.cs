@@ -25,15 +25,14 @@ namespace EltaZa.Helper
         /// <param name="downloadPercentage">下载进度委托</param>
         public void AddToDownList(string analyseId, Action<string> errorDelegate, Action<double> downloadPercentage)
         {
-            AnalyseData entity = WebApi.GetAnalyseDataInfo(analyseId);
-            // FileSize must have a value, or Value throws before the try block, and errorDelegate
-            // is never called.
-            long FileLength = entity.FileSize.Value;
             FileStream fs = null;
             long currentLength = 0;
             Stream resStream = null;
             try
             {
+                AnalyseData entity = WebApi.GetAnalyseDataInfo(analyseId);
+                // A missing record or FileSize throws here and is reported through errorDelegate.
+                long FileLength = entity.FileSize.Value;
                 //生成数据文件完整路径
                 string savePath = SysConfigHelper.DownFileDir;
 
@@ -154,6 +153,7 @@ namespace EltaZa.Helper
             List<object> parmsAdd = (List<object>)parms;
             string analyseId = (string)parmsAdd[0];
             Action<int, int> progressDelegate = (Action<int, int>)parmsAdd[1];
+            int rowIndex = (int)parmsAdd[2];
             Action<string> errorDelegate = (Action<string>)parmsAdd[3];
 
             // The list is static and shared across instances and pool threads, so every access
@@ -166,15 +166,15 @@ namespace EltaZa.Helper
                 }
             }
 
-            // Single quotes are doubled so the id stays inside the quoted filter.
-            AnalyseData model = WebApi.GetModel<AnalyseData>(" analyseId='" + (analyseId ?? "").Replace("'", "''") + "'");
-            long fileLength = model.FileSize.Value;        //文件长度
             FileStream fs = null;
 
             long currentLength = 0;         //当前已下载的文件长度
             Stream resStream = null;
             try
             {
+                // Single quotes are doubled so the id stays inside the quoted filter.
+                AnalyseData model = WebApi.GetModel<AnalyseData>(" analyseId='" + (analyseId ?? "").Replace("'", "''") + "'");
+                long fileLength = model.FileSize.Value;        //文件长度
                 //生成数据文件完整路径
                 string savePath = SysConfigHelper.DownFileDir;
 
@@ -215,11 +215,11 @@ namespace EltaZa.Helper
                     while (dataLength > 0)
                     {
                         fs.Write(buffer, 0, dataLength);
-                        dataLength = resStream.Read(buffer, 0, 1024);
                         currentLength += dataLength;
-                        // Progress is computed here but not reported, so progressDelegate is never
-                        // invoked.
+                        dataLength = resStream.Read(buffer, 0, 1024);
+                        // The row's progress is reported in whole percent of the full file size.
                         long int_Percentage = (currentLength * 100) / fileLength;
+                        progressDelegate.Invoke(rowIndex, (int)int_Percentage);
                     }
                 }
                 else
@@ -278,13 +278,15 @@ namespace EltaZa.Helper
                 resStream = tt.GetResponseStream();  //发送请求并获取相应回应数据流
 
                 // The server's FilePosition header replaces the caller's position, to be sent on
-                // the next call. A missing or non-numeric header throws into the catch block.
-                filePosition = long.Parse(tt.Headers["FilePosition"]);
+                // the next call, once the bytes are read. A missing or non-numeric header throws
+                // into the catch block.
+                long nextPosition = long.Parse(tt.Headers["FilePosition"]);
                 //接收文件为空时返回0
                 int dataLength = int.Parse(tt.Headers["Content-Length"]);
 
                 // The buffer is sized from Content-Length. A body too large for int, or a missing
-                // header, throws into the catch block, which then returns null.
+                // header, throws into the catch block, which reports it, keeps the position and
+                // returns null.
                 buffer = new byte[dataLength];
                 if (resStream != null)
                 {
@@ -305,13 +307,16 @@ namespace EltaZa.Helper
                 {
                     resStream.Close();
                 }
+                filePosition = nextPosition;
             }
-            catch (Exception)
+            catch (Exception e)
             {
                 if (resStream != null)
                 {
                     resStream.Close();
                 }
+                buffer = null;
+                errorDelegate.Invoke(e.Message);
             }
             return buffer;
         }
@@ -353,6 +358,8 @@ namespace EltaZa.Helper
         /// <param name="fs"></param>
         public void UploadReportFile(string AnalyseId, string userId, FileStream fs = null, Action<string, int> progressDelegate = null)
         {
+            // Without a stream there is no report to send.
+            if (fs == null) return;
             //本地存储文件路径
             string savePath = ConfigurationManager.AppSettings["UploadPath"];
             string WebApi = ConfigurationManager.AppSettings["WebApi"];

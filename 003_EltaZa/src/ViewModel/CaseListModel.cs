@@ -528,7 +528,8 @@ namespace EltaZa.ViewModel
                             // File names hold the date as ddMMyyyy and are reordered for parsing.
                             // For example, "15032023" becomes "20230315". A name shorter than 8
                             // characters, or one that is not a date, throws. The catch below logs
-                            // it, and the file is still counted in progress.
+                            // it and adds it to the warning, and the file is still counted in
+                            // progress.
                             string name_yyyyMMdd = name_S.Substring(4, 4) + name_S.Substring(2, 2) + name_S.Substring(0, 2);
                             DateTime date = DateTime.ParseExact(name_yyyyMMdd, "yyyyMMdd",
                                 System.Globalization.CultureInfo.CurrentCulture);
@@ -627,6 +628,7 @@ namespace EltaZa.ViewModel
                 catch (Exception)
                 {
                     LogHelper.Error("列表数据解析错误", "日志", null);
+                    errorMsg += inf[i].Name + "\n";
                 }
                 // Skipped, rejected and failed files all advance the counter, so progress always
                 // reaches 100 once the loop ends.

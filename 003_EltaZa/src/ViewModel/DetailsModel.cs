@@ -92,7 +92,7 @@ namespace EltaZa.ViewModel
                 case "T":
                     PatternConfig.Add(new Detail("吸气压力:", "20.0cmH2O"));
                     PatternConfig.Add(new Detail("呼气压力", "6.0cmH2O"));
-                    PatternConfig.Add(new Detail("备份频率:", "6.0cmH2O"));
+                    PatternConfig.Add(new Detail("备份频率:", "18bpm"));
                     PatternConfig.Add(new Detail("呼吸比:", "33%"));
                     PatternConfig.Add(new Detail("吸气斜率:", "3"));
                     break;

@@ -251,20 +251,22 @@ namespace EltaZa.ViewModel
             }
         }
         AnalyseDataHelper dataHelper = null;
+        // The breath being filled in, kept across chunks until its field 0x08 arrives.
+        V3Breath v3 = new V3Breath();
 
         int num = 3000;
         bool isAdd = false;
         public RealTimeViewModel()
         {
             MessengerInstance.Register<string>(this, "RealTimeViewInit", Init);
-            // Breath values arrive in tenths, e.g. V3iInsp 125 shows 12.5; leakage uses integer
-            // division so its fraction is dropped.
+            // Breath values arrive in tenths, e.g. V3iInsp 125 shows 12.5, and leakage 125 shows
+            // 12.5 too.
             MessengerInstance.Register<V3Breath>(this, "SetV3State", (v) =>
             {
                 Exhale = v.V3iExp * 1.0 / 10.0;
                 Inhale = v.V3iInsp * 1.0 / 10.0;
                 Moisture = v.V3TV;
-                Leak = v.V3Leakage / 10;
+                Leak = v.V3Leakage / 10.0;
                 Frequency = v.V3BPM * 1.0 / 10.0;
                 // Minute ventilation in litres: tidal volume in mL times breaths per minute over
                 // 1000, rounded to one decimal, e.g. 500 × 15 / 1000 = 7.5.
@@ -286,9 +288,9 @@ namespace EltaZa.ViewModel
                             MyMessageBox.Show(err);
                         }));
                     }, ref filePosition);
-                    // Chunks under 1024 bytes are left unread and picked up on a later request,
-                    // since the position has already been updated by the helper.
-                    if (ArTemp == null || ArTemp.Length < 1024)
+                    // The helper has already moved the position past these bytes, so every chunk
+                    // that holds any is read now, however short.
+                    if (ArTemp == null || ArTemp.Length == 0)
                         return;
                     DataList.AddRange(ArTemp);
                     Analysis(ArTemp);
@@ -362,6 +364,7 @@ namespace EltaZa.ViewModel
             InitMyTerm();
             V3BreathList = new ObservableCollection<V3Breath>();
             DataList = new List<byte>();
+            v3 = new V3Breath();
             filePosition = 0;
             dataHelper = new AnalyseDataHelper();
         }
@@ -374,7 +377,6 @@ namespace EltaZa.ViewModel
         {
             byte[] RTData = new byte[6];
             int i, d1, d2, type;
-            V3Breath v3 = new V3Breath();
 
             int m = 0;
             int ML = ArTemp2.Length;
@@ -420,8 +422,8 @@ namespace EltaZa.ViewModel
                                 // Field 0x00 opens a new breath and records where it starts on the
                                 // pressure curve; fields 0x01-0x07 fill it in.
                                 case 0x00:
-                                    // v3 is local, so a breath split across two chunks loses its
-                                    // opening fields and is added with defaults.
+                                    // v3 is a field, so a breath split across two chunks keeps
+                                    // its opening fields.
                                     v3 = new V3Breath();
                                     v3.V3Start = TermList[0].LineValues.Count - 1;
                                     v3.V3iInsp = d1;

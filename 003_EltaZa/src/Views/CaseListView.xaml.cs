@@ -16,6 +16,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media.Imaging;
+using NodeType = Aspose.Words.NodeType;
 using Paragraph = Aspose.Words.Paragraph;
 using ParagraphAlignment = Aspose.Words.ParagraphAlignment;
 using Run = Aspose.Words.Run;
@@ -180,6 +181,7 @@ namespace EltaZa.Views
                         var b = new SolidBrush(clooList);
                         var re = new System.Drawing.Rectangle((int)x, (int)(Height + offset_top - barValue_height), (int)barWidth, (int)barValue_height);
                         g.FillRectangle(b, re);
+                        b.Dispose();
                     }
                     if (downloadImg == "")
                     { 
@@ -256,14 +258,15 @@ namespace EltaZa.Views
                 pen_d.DashPattern = vals;    //这句增加何时使其成为虚线，改变dashpattern  
             }
             graphics.DrawLine(pen_d, (float)x1, (float)y1, (float)x2, (float)y2);
+            pen_d.Dispose();
         }
 
         //坐标表示的文字
         public void DrawText(System.Drawing.Graphics graphics, string str, double x, double y, string color, int fontSize)
         {
-            Font StringFont = new Font("微软雅黑", fontSize);
-            var fontBrush = new SolidBrush(ColorTranslator.FromHtml(color));
-            graphics.DrawString(str, StringFont, fontBrush, (float)x, (float)y);
+            using (Font StringFont = new Font("微软雅黑", fontSize))
+            using (var fontBrush = new SolidBrush(ColorTranslator.FromHtml(color)))
+                graphics.DrawString(str, StringFont, fontBrush, (float)x, (float)y);
         }
 
         //旋转文字
@@ -291,6 +294,7 @@ namespace EltaZa.Views
 
             var rect = new System.Drawing.Rectangle((int)left, (int)top, (int)wt, (int)ht);
             graphics.DrawRectangle(pen_d, rect);
+            pen_d.Dispose();
         }
 
         /*************数据表格双击事件*******************/
@@ -530,12 +534,18 @@ namespace EltaZa.Views
                     tb1.Rows[firStart].Cells[9].RemoveAllChildren();
                     tb1.Rows[firStart].Cells[9].AppendChild(paragraph1);
 
+                    // The row's text is set in 9-point 微软雅黑 on its own runs.
+                    foreach (Run run in tb1.Rows[firStart].GetChildNodes(NodeType.Run, true))
+                    {
+                        run.Font.Name = "微软雅黑";
+                        run.Font.Size = 9;
+                    }
                     firStart++;
                 }
             }
 
-            // Merging and saving run off the UI thread. ContinueWith runs whether or not the task
-            // faulted, and then opens the output with its associated program.
+            // Merging and saving run off the UI thread. Only once they succeed is the output opened
+            // with its associated program.
             Task.Run(() =>
             {
                 word.Execute(data);
@@ -543,7 +553,7 @@ namespace EltaZa.Views
             }).ContinueWith((t) =>
             {
                 System.Diagnostics.Process.Start(outPath);
-            });
+            }, TaskContinuationOptions.OnlyOnRanToCompletion);
         }
 
 
@@ -626,6 +636,12 @@ namespace EltaZa.Views
             }
 
             bitmap.Save(WordTool.TestImagePath + imgName + ".jpg");
+            foreach (Brush brush in brushs) brush.Dispose();
+            sbrush.Dispose();
+            fontTop.Dispose();
+            fontRate.Dispose();
+            graphics.Dispose();
+            bitmap.Dispose();
 
         }
 
@@ -633,14 +649,13 @@ namespace EltaZa.Views
         #region 新增表格
 
         /// <summary>
-        /// Builds one centred 9-point paragraph for a table cell. A new paragraph is made for every
-        /// cell because a node can sit in only one place in the document.
+        /// Builds one centred paragraph for a table cell. A new paragraph is made for every cell
+        /// because a node can sit in only one place in the document. Its text gets its 9-point font
+        /// on the runs, since the paragraph's style is shared by the whole document.
         /// </summary>
         internal static Paragraph Test1(Table tb1)
         {
             Paragraph p1 = new Paragraph(tb1.Document);
-            p1.ParagraphFormat.Style.Font.Name = "微软雅黑";
-            p1.ParagraphFormat.Style.Font.Size = 9;
             p1.ParagraphFormat.LineSpacing = 18;
             p1.ParagraphFormat.Alignment = ParagraphAlignment.Center;
             return p1;

@@ -61,6 +61,8 @@ namespace EltaZa.Views
                     new System.Threading.ThreadStart(delegate
                     {
                         this.myLoding.Visibility = Visibility.Hidden;
+                        // A folder that could not be listed is reported.
+                        if (t.IsFaulted) MyMessageBox.Show(t.Exception.InnerException.Message);
                         // Collects twice around WaitForPendingFinalizers so objects freed by
                         // finalizers are also reclaimed after a large load.
                         GC.Collect();
@@ -81,8 +83,9 @@ namespace EltaZa.Views
             if (model.caseList.Count == 0)
                 return;
 
-            string configPath = Application.Current.Resources["Name"]?.ToString() + "\\info.ini";
-            if (configPath == "")
+            // The profile is asked for when the open folder has no info.ini yet.
+            string configPath = filePath + "\\info.ini";
+            if (!File.Exists(configPath))
             {
                 UserInfoView window = new UserInfoView();
                 window.ShowDialog();

@@ -15,7 +15,8 @@ namespace EltaZa.Views
     public partial class RealTimeView : Window
     {
         /// <summary>
-        /// Drawing objects are shared fields and are recreated on every redraw.
+        /// Drawing objects are shared fields and are recreated on every redraw; each is disposed
+        /// before it is replaced.
         /// </summary>
         private System.Drawing.Font font;
         private System.Drawing.SolidBrush solidBrush;
@@ -149,7 +150,9 @@ namespace EltaZa.Views
             // each.
             int y_item = bmpHeight / list.Count;
             font = NewFont("微软雅黑", 10.0f);
+            solidBrush?.Dispose();
             solidBrush = new System.Drawing.SolidBrush(System.Drawing.Color.Gray);
+            pen?.Dispose();
             pen = new System.Drawing.Pen(System.Drawing.Color.Gray);
 
             System.Windows.Media.Imaging.WriteableBitmap bitMap = new System.Windows.Media.Imaging.WriteableBitmap(
@@ -196,6 +199,7 @@ namespace EltaZa.Views
                             }
 
                             //背景竖线绘制
+                            pen.Dispose();
                             pen = new System.Drawing.Pen(System.Drawing.Color.White);
                             pen.DashPattern = new float[] { 5, 5 };
                             pen.DashStyle = System.Drawing.Drawing2D.DashStyle.Custom;
@@ -216,6 +220,7 @@ namespace EltaZa.Views
                                 //当前Y轴在的高度
                                 int y_height = list[i].Y1 + yPanding * y;
 
+                                pen.Dispose();
                                 pen = new System.Drawing.Pen(System.Drawing.Color.Gray);
 
                                 //文字绘制
@@ -320,7 +325,8 @@ namespace EltaZa.Views
             matrix.RotateAt(270, rotatePoint);
             g.Transform = matrix;
             //重置背景
-            g.FillRectangle(new System.Drawing.SolidBrush(System.Drawing.Color.White), rotatePoint.X - sizeF.Width / 2, rotatePoint.Y, sizeF.Width, sizeF.Height);
+            using (System.Drawing.SolidBrush white = new System.Drawing.SolidBrush(System.Drawing.Color.White))
+                g.FillRectangle(white, rotatePoint.X - sizeF.Width / 2, rotatePoint.Y, sizeF.Width, sizeF.Height);
             //填充字体
             g.DrawString(strChar, font, brush, rotatePoint.X - sizeF.Width / 2, rotatePoint.Y);
             matrix.RotateAt(90, rotatePoint);
@@ -341,6 +347,7 @@ namespace EltaZa.Views
             // Converts the requested pixel size to device-independent units so the text keeps its
             // pixel size on high-DPI screens.
             float drawSize = (float)PrimaryScreen.GetDIUFromPixel(emSize);
+            font?.Dispose();
             font = new System.Drawing.Font(familyName, drawSize, style);
             return font;
         }

@@ -183,12 +183,12 @@ namespace EltaZa.Views.Components.SignInView
                 {
                     active_b = true;
 
-                    (item as MainWindow).CaseListViewDataLoad("C\\", fileInfos.ToArray());
+                    (item as MainWindow).CaseListViewDataLoad("C:\\", fileInfos.ToArray());
                 }
             }
             if (active_b == false)
             {
-                MainWindow view = new MainWindow("C\\", fileInfos.ToArray());
+                MainWindow view = new MainWindow("C:\\", fileInfos.ToArray());
                 view.Show();
             }
             // Closes the window that hosts this control after handing over the files.
