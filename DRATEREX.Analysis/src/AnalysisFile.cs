@@ -229,10 +229,9 @@ namespace DRATEREX.Analysis
             byte[] data = new byte[4096];
             TBlockInfo blockinfo = new TBlockInfo();
 
-            // FF_ID_PARAM_BackRate is 10, so this path runs at 10 samples per second. Later tests
-            // of HZ == FF_ID_PARAM_BackRate select the 10 Hz branches, and HZ == 100 selects the
-            // V3 branches.
-            HZ = FF_ID_PARAM_BackRate;
+            // This path runs at 10 samples per second. Later tests of HZ == 10 select the 10 Hz
+            // branches, and HZ == 100 selects the V3 branches.
+            HZ = 10;
 
             BreathList = new List<TBreath>();
             EventList = new List<TEvent>();
@@ -334,10 +333,9 @@ namespace DRATEREX.Analysis
                                                     blockinfo.iStartMon = v3;
                                                     blockinfo.iStartDay = v4;
 
-                                                    // FF_ID_PARAM_InspTriggle is 12, so a month above 12
-                                                    // or a year later than the current year falls back
-                                                    // to the date in the file name.
-                                                    if (blockinfo.iStartYear > DateTime.Now.Year || blockinfo.iStartMon > FF_ID_PARAM_InspTriggle)
+                                                    // A month above 12 or a year later than the current
+                                                    // year falls back to the date in the file name.
+                                                    if (blockinfo.iStartYear > DateTime.Now.Year || blockinfo.iStartMon > 12)
                                                     {
                                                         blockinfo.iStartYear = Convert.ToInt32(FileName.Substring(4, 4));
                                                         blockinfo.iStartMon = Convert.ToInt32(FileName.Substring(2, 2));
@@ -362,19 +360,18 @@ namespace DRATEREX.Analysis
                                             blockinfo.iStartMinute = v3;
                                             blockinfo.iStartSec = v4;
 
-                                            // An hour of 24 or more is reset to 0.
-                                            // FF_ID_PARAM_F_25 is 60, so a minute or second of 60
-                                            // or more is also reset to 0. This keeps the later
+                                            // An hour of 24 or more, or a minute or second of 60
+                                            // or more, is reset to 0. This keeps the later
                                             // DateTime construction from throwing.
                                             if (v2 >= 24)
                                             {
                                                 blockinfo.iStartHour = 0;
                                             }
-                                            if (v3 >= FF_ID_PARAM_F_25)
+                                            if (v3 >= 60)
                                             {
                                                 blockinfo.iStartMinute = 0;
                                             }
-                                            if (v4 >= FF_ID_PARAM_F_25)
+                                            if (v4 >= 60)
                                             {
                                                 blockinfo.iStartSec = 0;
                                             }
@@ -512,12 +509,11 @@ namespace DRATEREX.Analysis
                                 {
                                     // DataVer 0 samples are rescaled linearly. For example, raw
                                     // pressure 3250 gives 350 - 5 = 345, and raw flow 2600 gives
-                                    // 1600 - 300 = 1300. The rescaled flow is then floored at 10
-                                    // (FF_ID_PARAM_BackRate).
+                                    // 1600 - 300 = 1300. The rescaled flow is then floored at 10.
                                     v1 = (int)Math.Round(v1 * 350d * 1d / 3250d - 5d);
                                     v2 = (int)Math.Round(v2 * 1600d * 1d / 2600d - 300d);
-                                    if (v2 < FF_ID_PARAM_BackRate)
-                                        v2 = FF_ID_PARAM_BackRate;
+                                    if (v2 < 10)
+                                        v2 = 10;
                                 }
                                 if (m > 0)
                                 {
@@ -539,13 +535,13 @@ namespace DRATEREX.Analysis
                                 else
                                 {
                                     // Samples that arrive before any on-date packet open a block
-                                    // dated from the file name at 12:00 (FF_ID_PARAM_InspTriggle
-                                    // is 12). The sample that triggers this is not stored.
+                                    // dated from the file name at 12:00. The sample that triggers
+                                    // this is not stored.
                                     m += 1;
                                     int nYear = Convert.ToInt32(FileName.Substring(4, 4));
                                     int nMon = Convert.ToInt32(FileName.Substring(2, 2));
                                     int nDay = Convert.ToInt32(FileName.Substring(0, 2));
-                                    DateTime time = new DateTime(nYear, nMon, nDay, FF_ID_PARAM_InspTriggle, 0, 0);
+                                    DateTime time = new DateTime(nYear, nMon, nDay, 12, 0, 0);
                                     blockinfo = InitBlock(m, time);
 
                                     BlockList.Add(blockinfo);
@@ -988,7 +984,7 @@ namespace DRATEREX.Analysis
                                 int nYear = Convert.ToInt32(FileName.Substring(4, 4));
                                 int nMon = Convert.ToInt32(FileName.Substring(2, 2));
                                 int nDay = Convert.ToInt32(FileName.Substring(0, 2));
-                                DateTime time = new DateTime(nYear, nMon, nDay, FF_ID_PARAM_InspTriggle, 0, 0);
+                                DateTime time = new DateTime(nYear, nMon, nDay, 12, 0, 0);
                                 blockinfo = InitBlock(m, time);
 
                                 BlockList.Add(blockinfo);
@@ -1517,7 +1513,7 @@ namespace DRATEREX.Analysis
             }
             // Smoothed flow and baseline arrays exist only in the 10 Hz path. The V3 path never
             // allocates them.
-            if (HZ == FF_ID_PARAM_BackRate)
+            if (HZ == 10)
             {
                 Flow_f = new float[dataCount];
                 FlowBase_f = new float[dataCount];
@@ -1593,7 +1589,7 @@ namespace DRATEREX.Analysis
                 // CalPress rebuilds the histograms from the recorded samples, not the page padding,
                 // and CalIsnpExp rebuilds BreathList before the events and statistics below read it.
                 CalPress(DrawPressList.Take(pressCount).ToArray());
-                if (HZ == FF_ID_PARAM_BackRate)
+                if (HZ == 10)
                     CalIsnpExp(DrawFlowList.ToArray(), Flow_f.ToArray(), FlowBase_f.ToArray());
 
 
@@ -1619,7 +1615,7 @@ namespace DRATEREX.Analysis
                 ShowBlockInfo = BlockList.Find(T => T.ID == section);
 
                 CalPress(ShowBlockInfo.PressList.ToArray());
-                if (HZ == FF_ID_PARAM_BackRate)
+                if (HZ == 10)
                     CalIsnpExp(ShowBlockInfo.FlowList.ToArray(), ShowBlockInfo.Flow_f, ShowBlockInfo.FlowBase_f);
 
                 ShowBlockInfo.PressList.CopyTo(DrawPressList, 0);
@@ -1655,7 +1651,7 @@ namespace DRATEREX.Analysis
             // mDuration holds the page-padded sample count, not seconds. It serves only as a
             // nonzero check before the indices are computed.
             mDuration = DrawPressList.Length;
-            if (HZ == FF_ID_PARAM_BackRate)
+            if (HZ == 10)
             {
 
                 // Events are kept in a file next to the recording with the EVT extension. When
@@ -2204,7 +2200,7 @@ namespace DRATEREX.Analysis
                 // Pressure is read at the breath's inspiration index, which must lie inside
                 // DrawPressList.
                 dTheo = (DrawPressList[BreathList[i].iInsp] / 10.0);
-                double drag = getCurLeak(FF_ID_PARAM_P_0, dTheo);
+                double drag = getCurLeak(32, dTheo);
                 double dleak = (BreathList[i].iLeak / 10.0);             
                 if ((dleak - drag) > 5)
                 {
@@ -2236,7 +2232,7 @@ namespace DRATEREX.Analysis
             for (int i = 0; i < iBreathCount; i++)
             {                
                 dTheo = (DrawPressList[V3BreathList[i].V3Start] / 10.0);
-                double drag = getCurLeak(FF_ID_PARAM_P_0, dTheo);
+                double drag = getCurLeak(32, dTheo);
                 double dleak = (V3BreathList[i].V3Leakage / 10.0);
                 if ((dleak - drag) > 5)
                 {
@@ -2260,8 +2256,8 @@ namespace DRATEREX.Analysis
         }
 
         /// <summary>
-        /// Expected leak = x × sqrt(p / 10). FF_ID_PARAM_P_0 is 32, so for p = 10 the result is 32
-        /// × 1 = 32, and for p = 40 it is 64.
+        /// Expected leak = x × sqrt(p / 10). With x = 32, p = 10 gives 32 × 1 = 32, and p = 40
+        /// gives 64.
         /// </summary>
         private double getCurLeak(int x, double p)
         {
@@ -2286,16 +2282,15 @@ namespace DRATEREX.Analysis
             for (int i = 0; i < count; i++)
             {
                 pres = (int)prList[i];
-                // Values are clamped to 40..300 (FF_ID_PARAM_P_10 is 40) for the histogram and the
-                // limits. The average uses the unclamped values.
-                if (pres < FF_ID_PARAM_P_10)
-                    pres = FF_ID_PARAM_P_10;
+                // Values are clamped to 40..300 for the histogram and the limits. The average uses
+                // the unclamped values.
+                if (pres < 40)
+                    pres = 40;
                 if (pres > 300)
                     pres = 300;
                 PressAvg += (int)prList[i];
-                // FF_ID_PARAM_SN is 15, so the first 15 s of samples (150 at 10 Hz) are ignored
-                // for the minimum.
-                if (pres < PressMin && i > (FF_ID_PARAM_SN * HZ))
+                // The first 15 s of samples (150 at 10 Hz) are ignored for the minimum.
+                if (pres < PressMin && i > (15 * HZ))
                     PressMin = pres;
                 if (pres > PressMax)
                     PressMax = pres;

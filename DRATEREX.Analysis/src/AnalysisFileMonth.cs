@@ -173,7 +173,7 @@ namespace DRATEREX.Analysis
             TBlockInfo bloft = new TBlockInfo();
             // HZ is set to 10, the S1 sample rate. Later code tells S1 from V3 by checking whether
             // HZ is 10 or 100.
-            HZ = FF_ID_PARAM_BackRate;
+            HZ = 10;
             BreathList = new List<TBreath>();
             EventList = new List<TEvent>();
             BlockList = new List<TBlockInfo>();
@@ -401,9 +401,7 @@ namespace DRATEREX.Analysis
                                     // clamped from below at 10.
                                     d1 = (int)Math.Round((double)d1 * 350 * 1 / 3250 - 5);
                                     d2 = (int)Math.Round((double)d2 * 1600 * 1 / 2600 - 300);
-                                    // FF_ID_PARAM_BackRate (10) is used here as a number, both as
-                                    // the lowest flow value and, elsewhere, as the S1 sample rate.
-                                    if (d2 < FF_ID_PARAM_BackRate) d2 = FF_ID_PARAM_BackRate;
+                                    if (d2 < 10) d2 = 10;
                                 }
                                 if (blockNum > 0)
                                 {
@@ -1304,7 +1302,7 @@ namespace DRATEREX.Analysis
             DrawPressList = new float[n];
             DrawFlowList = new float[n];
             DrawPCList = new float[n];
-            if (HZ == FF_ID_PARAM_BackRate)//S1
+            if (HZ == 10)//S1
             {
                 Flow_f = new float[n];
                 FlowBase_f = new float[n];
@@ -1362,7 +1360,7 @@ namespace DRATEREX.Analysis
                 }
                 this.CalPress(this.DrawPressList.Take(blankNum).ToArray());
 
-                if (HZ == FF_ID_PARAM_BackRate)
+                if (HZ == 10)
                     this.CalIsnpExp(this.DrawFlowList.ToArray(), this.Flow_f.ToArray(), this.FlowBase_f.ToArray());
                 // One page is 30 s of samples. n has already been rounded up to whole pages.
                 FPageCount = n / (30 * HZ);
@@ -1376,7 +1374,7 @@ namespace DRATEREX.Analysis
                 ShowBlockInfo = this.BlockList.Find(T => T.ID == section);
                 this.CalPress(ShowBlockInfo.PressList.ToArray());
 
-                if (HZ == FF_ID_PARAM_BackRate)
+                if (HZ == 10)
                     this.CalIsnpExp(ShowBlockInfo.FlowList.ToArray(), ShowBlockInfo.Flow_f, ShowBlockInfo.FlowBase_f);
 
                 ShowBlockInfo.PressList.CopyTo(DrawPressList, 0);
@@ -1402,7 +1400,7 @@ namespace DRATEREX.Analysis
             }
             mDuration = (DrawPressList.Length);
 
-            if (HZ == FF_ID_PARAM_BackRate)//S1
+            if (HZ == 10)//S1
             {
                 string evtPath = Path.ChangeExtension(sfFilePath, ".EVT");
                 if (File.Exists(evtPath))
@@ -1559,7 +1557,7 @@ namespace DRATEREX.Analysis
 
                 // iNextInsp is an index at 10 Hz, so this scales it to the sample rate of the draw
                 // list.
-                next = br.iNextInsp * HZ / FF_ID_PARAM_BackRate;
+                next = br.iNextInsp * HZ / 10;
                 next = next > DrawPressList.Length ? DrawPressList.Length : next;
                 for (j = br.iInsp; j < next; j++)
                 {
@@ -1637,7 +1635,7 @@ namespace DRATEREX.Analysis
                 tvList.Add(br.V3TV);
                 leakageList.Add(br.V3Leakage);
                 bpmList.Add(br.V3BPM);
-                mvList.Add((br.V3BPM * br.V3TV / FF_ID_PARAM_BackRate));
+                mvList.Add((br.V3BPM * br.V3TV / 10));
                 double tt = br.V3iExp * 1.0 /
                             br.V3iInsp * 10.0;
                 ieList.Add((float)tt);
@@ -2002,7 +2000,7 @@ namespace DRATEREX.Analysis
             InspExpList = new float[fwList.Length];
             int bv = 0;
             // The scan starts at 10 so that i-1 stays in range.
-            for (int i = FF_ID_PARAM_BackRate; i < flow_f.Length - 2; i++)
+            for (int i = 10; i < flow_f.Length - 2; i++)
             {
                 fmV1 = flow_f[i - 1];//修改后的流量值
                 ffm1 = flow_f[i + 1];
@@ -2138,7 +2136,7 @@ namespace DRATEREX.Analysis
             InspExpList = new float[fwList.Length];
             int n = 0;
             int bv = 0;
-            for (int i = FF_ID_PARAM_BackRate; i < fwList.Length - 2; i++)
+            for (int i = 10; i < fwList.Length - 2; i++)
             {
                 fmV1 = fwList[i - 1];//修改后的流量值
                 ffm1 = fwList[i + 1];
