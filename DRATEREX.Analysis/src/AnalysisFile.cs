@@ -1861,8 +1861,8 @@ namespace DRATEREX.Analysis
             InspPresMax = (int)insp.Max(t => t);
             ExpPresAvg = (int)exp.Average(t => t);
             ExpPresMin = (int)exp.Min(t => t);
-            InspPresP90 = (int)Percentile(insp, 90);
-            ExpPresP90 = (int)Percentile(exp, 90);
+            InspPresP90 = Percentile(insp, 90);
+            ExpPresP90 = Percentile(exp, 90);
 
             LeakageMax = (int)leak.Max(t => t);
             TV_Max = (int)tv.Max(t => t);
@@ -1876,23 +1876,23 @@ namespace DRATEREX.Analysis
             BPM_Avg = (int)bpm.Average(t => t);
             IE_Avg = (int)ie.Average(t => t);
 
-            LeakageP50 = (int)Percentile(leak, 50);
-            TV_P50 = (int)Percentile(tv, 50);
-            MVV_P50 = (int)Percentile(mv, 50);
-            BPM_P50= (int)Percentile(bpm, 50);
-            IE_P50 = (int)Percentile(ie, 50);
+            LeakageP50 = Percentile(leak, 50);
+            TV_P50 = Percentile(tv, 50);
+            MVV_P50 = Percentile(mv, 50);
+            BPM_P50= Percentile(bpm, 50);
+            IE_P50 = Percentile(ie, 50);
 
-            LeakageP90 = (int)Percentile(leak, 90);
-            TV_P90 = (int)Percentile(tv, 90);
-            MVV_P90 = (int)Percentile(mv, 90);
-            BPM_P90 = (int)Percentile(bpm, 90);
-            IE_P90 = (int)Percentile(ie, 90);
+            LeakageP90 = Percentile(leak, 90);
+            TV_P90 = Percentile(tv, 90);
+            MVV_P90 = Percentile(mv, 90);
+            BPM_P90 = Percentile(bpm, 90);
+            IE_P90 = Percentile(ie, 90);
 
-            LeakageP95 = (int)Percentile(leak, 95);
-            TV_P95 = (int)Percentile(tv, 95);
-            MVV_P95 = (int)Percentile(mv, 95);
-            BPM_P95 = (int)Percentile(bpm, 95);
-            IE_P95 = (int)Percentile(ie, 95);
+            LeakageP95 = Percentile(leak, 95);
+            TV_P95 = Percentile(tv, 95);
+            MVV_P95 = Percentile(mv, 95);
+            BPM_P95 = Percentile(bpm, 95);
+            IE_P95 = Percentile(ie, 95);
         }
 
         /// <summary>
@@ -1978,23 +1978,23 @@ namespace DRATEREX.Analysis
             BPM_Avg = (int)bpm.Average(t => t);
             IE_Avg = (int)ie.Average(t => t);
 
-            LeakageP50 = (int)Percentile(leak, 50);
-            TV_P50 = (int)Percentile(tv, 50);
-            MVV_P50 = (int)Percentile(mv, 50);
-            BPM_P50 = (int)Percentile(bpm, 50);
-            IE_P50 = (int)Percentile(ie, 50);
+            LeakageP50 = Percentile(leak, 50);
+            TV_P50 = Percentile(tv, 50);
+            MVV_P50 = Percentile(mv, 50);
+            BPM_P50 = Percentile(bpm, 50);
+            IE_P50 = Percentile(ie, 50);
 
-            LeakageP90 = (int)Percentile(leak, 90);
-            TV_P90 = (int)Percentile(tv, 90);
-            MVV_P90 = (int)Percentile(mv, 90);
-            BPM_P90 = (int)Percentile(bpm, 90);
-            IE_P90 = (int)Percentile(ie, 90);
+            LeakageP90 = Percentile(leak, 90);
+            TV_P90 = Percentile(tv, 90);
+            MVV_P90 = Percentile(mv, 90);
+            BPM_P90 = Percentile(bpm, 90);
+            IE_P90 = Percentile(ie, 90);
 
-            LeakageP95 = (int)Percentile(leak, 95);
-            TV_P95 = (int)Percentile(tv, 95);
-            MVV_P95 = (int)Percentile(mv, 95);
-            BPM_P95 = (int)Percentile(bpm, 95);
-            IE_P95 = (int)Percentile(ie, 95);
+            LeakageP95 = Percentile(leak, 95);
+            TV_P95 = Percentile(tv, 95);
+            MVV_P95 = Percentile(mv, 95);
+            BPM_P95 = Percentile(bpm, 95);
+            IE_P95 = Percentile(ie, 95);
         }
 
         public int getMax(int section)
@@ -2389,7 +2389,7 @@ namespace DRATEREX.Analysis
                         BreathList[iCounter - 2] = tbr;
                         // At 10 Hz, breaths per minute = 600 / breath length in samples. For
                         // example, 40 samples give 15.
-                        tbr.iBPM = (float)(600.0f / (BreathList[iCounter - 2].iNextInsp - BreathList[iCounter - 2].iInsp));
+                        tbr.iBPM = 600.0f / (BreathList[iCounter - 2].iNextInsp - BreathList[iCounter - 2].iInsp);
                         BreathList[iCounter - 2] = tbr;
                         // The previous breath's volume was already set at its expiration, so its
                         // minute volume can be computed here.
@@ -2522,7 +2522,7 @@ namespace DRATEREX.Analysis
                         TBreath tbr = BreathList[iCounter - 2];
                         tbr.iNextInsp = i - losscount;
                         BreathList[iCounter - 2] = tbr;
-                        tbr.iBPM = (float)(600.0f / (BreathList[iCounter - 2].iNextInsp - BreathList[iCounter - 2].iInsp));
+                        tbr.iBPM = 600.0f / (BreathList[iCounter - 2].iNextInsp - BreathList[iCounter - 2].iInsp);
                         BreathList[iCounter - 2] = tbr;
                         tbr.iMV = BreathList[iCounter - 2].iBPM * BreathList[iCounter - 2].iTV;
                         BreathList[iCounter - 2] = tbr;
@@ -2809,7 +2809,7 @@ namespace DRATEREX.Analysis
             ty = data[0] & 0x07;
             d1 = data[1];
             d2 = data[2];
-            d3 = (int)data[3];
+            d3 = data[3];
         }
 
         private void DecodeCP(Byte[] data, out int d1, out int d2)

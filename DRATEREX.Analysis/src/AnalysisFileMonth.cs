@@ -224,12 +224,12 @@ namespace DRATEREX.Analysis
 
                     switch (bytes_type)
                     {
-                        case (int)FF_ID_SWITCH://电源开关机命令
+                        case FF_ID_SWITCH://电源开关机命令
                             this.DecodeSwitch(bytes, out type, out d1, out d2, out d3);//参数OK
                             {
                                 switch (type)
                                 {
-                                    case (int)FF_ID_SWITCH_ONDATE:
+                                    case FF_ID_SWITCH_ONDATE:
                                         if (d1 != 0 && d2 != 0 && d3 != 0)
                                         {
                                             // Every power-on after the first one inserts a BlankID
@@ -265,7 +265,7 @@ namespace DRATEREX.Analysis
 
                                         }
                                         break;
-                                    case (int)FF_ID_SWITCH_ONTIME:
+                                    case FF_ID_SWITCH_ONTIME:
                                         if (blockNum > 0)
                                         {
                                             bloft.iStartHour = d1;
@@ -273,7 +273,7 @@ namespace DRATEREX.Analysis
                                             bloft.iStartSec = d3;
                                         }
                                         break;
-                                    case (int)FF_ID_SWITCH_OFFDATE:
+                                    case FF_ID_SWITCH_OFFDATE:
                                         if (blockNum > 0)
                                         {
                                             bloft.iEndYear = 2000 + d1;
@@ -281,7 +281,7 @@ namespace DRATEREX.Analysis
                                             bloft.iEndDay = d3;
                                         }
                                         break;
-                                    case (int)FF_ID_SWITCH_OFFTIME:
+                                    case FF_ID_SWITCH_OFFTIME:
                                         if (blockNum > 0)
                                         {
                                             bloft.iEndHour = d1;
@@ -292,99 +292,99 @@ namespace DRATEREX.Analysis
                                 }
                             }
                             break;
-                        case (int)FF_ID_PARAM://参数设置命令
+                        case FF_ID_PARAM://参数设置命令
                             this.DecodeParam(bytes, out type, out d1);
                             {
                                 if (blockNum > 0)
                                 {
                                     switch (type)
                                     {
-                                        case (int)FF_ID_PARAM_RampTime:
+                                        case FF_ID_PARAM_RampTime:
                                             bloft.iRamp = d1;
                                             break;
-                                        case (int)FF_ID_PARAM_HumidityLevel:
+                                        case FF_ID_PARAM_HumidityLevel:
                                             bloft.iHumidity = d1;
                                             break;
-                                        case (int)FF_ID_PARAM_AutoOn:
+                                        case FF_ID_PARAM_AutoOn:
                                             bloft.iAutoOn = d1;
                                             break;
-                                        case (int)FF_ID_PARAM_AutoOff:
+                                        case FF_ID_PARAM_AutoOff:
                                             bloft.iAutoOff = d1;
                                             break;
-                                        case (int)FF_ID_PARAM_WorkMode:
+                                        case FF_ID_PARAM_WorkMode:
                                             bloft.iWorkMode = d1;
                                             break;
-                                        case (int)FF_ID_PARAM_Pressure:
+                                        case FF_ID_PARAM_Pressure:
                                             bloft.iPressure = d1;
                                             break;
-                                        case (int)FF_ID_PARAM_MaxPress:
+                                        case FF_ID_PARAM_MaxPress:
                                             bloft.iMaxPress = d1;
                                             break;
-                                        case (int)FF_ID_PARAM_MinPress:
+                                        case FF_ID_PARAM_MinPress:
                                             bloft.iMinPress = d1;
                                             break;
-                                        case (int)FF_ID_PARAM_IPAP:
+                                        case FF_ID_PARAM_IPAP:
                                             bloft.iIPAP = d1;
                                             break;
-                                        case (int)FF_ID_PARAM_EPAP:
+                                        case FF_ID_PARAM_EPAP:
                                             bloft.iEPAP = d1;
                                             break;
-                                        case (int)FF_ID_PARAM_BackRate:
+                                        case FF_ID_PARAM_BackRate:
                                             bloft.iBackRate = d1;
                                             break;
-                                        case (int)FF_ID_PARAM_InspTime:
+                                        case FF_ID_PARAM_InspTime:
                                             bloft.iIE = d1;
                                             break;
-                                        case (int)FF_ID_PARAM_InspTriggle:
+                                        case FF_ID_PARAM_InspTriggle:
                                             bloft.iInspTriggle = d1;
                                             break;
-                                        case (int)FF_ID_PARAM_ExpLevel:
+                                        case FF_ID_PARAM_ExpLevel:
                                             bloft.iExpLevel = d1;
                                             break;
-                                        case (int)FF_ID_PARAM_HZ:
+                                        case FF_ID_PARAM_HZ:
                                             bloft.iHz = d1;
                                             break;
-                                        case (int)FF_ID_PARAM_SN:
+                                        case FF_ID_PARAM_SN:
                                             bloft.iSn = d1;
                                             break;
-                                        case (int)FF_ID_PARAM_VER:
+                                        case FF_ID_PARAM_VER:
                                             bloft.iVer = d1;
                                             break;
-                                        case (int)FF_ID_PARAM_InspSense:
+                                        case FF_ID_PARAM_InspSense:
                                             bloft.iInspSense = d1;
                                             break;
                                         //新增V2.1上位机参数
-                                        case (int)FF_ID_PARAM_PWM_4:
+                                        case FF_ID_PARAM_PWM_4:
                                             bloft.iPWM4 = d1;
                                             break;
-                                        case (int)FF_ID_PARAM_PWM_10:
+                                        case FF_ID_PARAM_PWM_10:
                                             bloft.iPWM10 = d1;
                                             break;
-                                        case (int)FF_ID_PARAM_PWM_25:
+                                        case FF_ID_PARAM_PWM_25:
                                             bloft.iPWM25 = d1;
                                             break;
-                                        case (int)FF_ID_PARAM_P_0:
+                                        case FF_ID_PARAM_P_0:
                                             bloft.iP0 = d1;
                                             break;
-                                        case (int)FF_ID_PARAM_P_4:
+                                        case FF_ID_PARAM_P_4:
                                             bloft.iP4 = d1;
                                             break;
-                                        case (int)FF_ID_PARAM_P_10:
+                                        case FF_ID_PARAM_P_10:
                                             bloft.iP10 = d1;
                                             break;
-                                        case (int)FF_ID_PARAM_P_25:
+                                        case FF_ID_PARAM_P_25:
                                             bloft.iP25 = d1;
                                             break;
-                                        case (int)FF_ID_PARAM_F_0:
+                                        case FF_ID_PARAM_F_0:
                                             bloft.iF0 = d1;
                                             break;
-                                        case (int)FF_ID_PARAM_F_4:
+                                        case FF_ID_PARAM_F_4:
                                             bloft.iF4 = d1;
                                             break;
-                                        case (int)FF_ID_PARAM_F_10:
+                                        case FF_ID_PARAM_F_10:
                                             bloft.iF10 = d1;
                                             break;
-                                        case (int)FF_ID_PARAM_F_25:
+                                        case FF_ID_PARAM_F_25:
                                             bloft.iF25 = d1;
                                             break;
                                     }
@@ -405,9 +405,9 @@ namespace DRATEREX.Analysis
                                 }
                                 if (blockNum > 0)
                                 {
-                                    bloft.PressList.Add((float)((UInt16)d1));
-                                    bloft.FlowList.Add((float)d2);
-                                    bloft.FlowBaseList.Add((float)d2);
+                                    bloft.PressList.Add((UInt16)d1);
+                                    bloft.FlowList.Add(d2);
+                                    bloft.FlowBaseList.Add(d2);
                                 }
                                 breathNum++;
                             }
@@ -611,12 +611,12 @@ namespace DRATEREX.Analysis
 
                         switch (bytes_type)
                         {
-                            case (int)FF_ID_SWITCH://电源开关机命令
+                            case FF_ID_SWITCH://电源开关机命令
                                 this.DecodeSwitch(bytes, out type, out d1, out d2, out d3);//参数OK
                                 {
                                     switch (type)
                                     {
-                                        case (int)FF_ID_SWITCH_ONDATE:
+                                        case FF_ID_SWITCH_ONDATE:
                                             if (d1 != 0 && d2 != 0 && d3 != 0)
                                             {
                                                 if (BlockList.Count > 0)//判断是否是新旧块衔接
@@ -653,7 +653,7 @@ namespace DRATEREX.Analysis
                                                 BlockList.Add(bloft);
                                             }
                                             break;
-                                        case (int)FF_ID_SWITCH_ONTIME:
+                                        case FF_ID_SWITCH_ONTIME:
                                             if (blockNum > 0)
                                             {
                                                 bloft.iStartHour = d1;
@@ -661,7 +661,7 @@ namespace DRATEREX.Analysis
                                                 bloft.iStartSec = d3;
                                             }
                                             break;
-                                        case (int)FF_ID_SWITCH_OFFDATE:
+                                        case FF_ID_SWITCH_OFFDATE:
                                             if (blockNum > 0)
                                             {
                                                 bloft.iEndYear = 2000 + d1;
@@ -669,7 +669,7 @@ namespace DRATEREX.Analysis
                                                 bloft.iEndDay = d3;
                                             }
                                             break;
-                                        case (int)FF_ID_SWITCH_OFFTIME:
+                                        case FF_ID_SWITCH_OFFTIME:
                                             if (blockNum > 0)
                                             {
                                                 bloft.iEndHour = d1;
@@ -681,99 +681,99 @@ namespace DRATEREX.Analysis
 
                                 }
                                 break;
-                            case (int)FF_ID_PARAM://参数设置命令
+                            case FF_ID_PARAM://参数设置命令
                                 this.DecodeParam(bytes, out type, out d1);
                                 {
                                     if (blockNum > 0)
                                     {
                                         switch (type)
                                         {
-                                            case (int)FF_ID_PARAM_RampTime:
+                                            case FF_ID_PARAM_RampTime:
                                                 bloft.iRamp = d1;
                                                 break;
-                                            case (int)FF_ID_PARAM_HumidityLevel:
+                                            case FF_ID_PARAM_HumidityLevel:
                                                 bloft.iHumidity = d1;
                                                 break;
-                                            case (int)FF_ID_PARAM_AutoOn:
+                                            case FF_ID_PARAM_AutoOn:
                                                 bloft.iAutoOn = d1;
                                                 break;
-                                            case (int)FF_ID_PARAM_AutoOff:
+                                            case FF_ID_PARAM_AutoOff:
                                                 bloft.iAutoOff = d1;
                                                 break;
-                                            case (int)FF_ID_PARAM_WorkMode:
+                                            case FF_ID_PARAM_WorkMode:
                                                 bloft.iWorkMode = d1;
                                                 break;
-                                            case (int)FF_ID_PARAM_Pressure:
+                                            case FF_ID_PARAM_Pressure:
                                                 bloft.iPressure = d1;
                                                 break;
-                                            case (int)FF_ID_PARAM_MaxPress:
+                                            case FF_ID_PARAM_MaxPress:
                                                 bloft.iMaxPress = d1;
                                                 break;
-                                            case (int)FF_ID_PARAM_MinPress:
+                                            case FF_ID_PARAM_MinPress:
                                                 bloft.iMinPress = d1;
                                                 break;
-                                            case (int)FF_ID_PARAM_IPAP:
+                                            case FF_ID_PARAM_IPAP:
                                                 bloft.iIPAP = d1;
                                                 break;
-                                            case (int)FF_ID_PARAM_EPAP:
+                                            case FF_ID_PARAM_EPAP:
                                                 bloft.iEPAP = d1;
                                                 break;
-                                            case (int)FF_ID_PARAM_BackRate:
+                                            case FF_ID_PARAM_BackRate:
                                                 bloft.iBackRate = d1;
                                                 break;
-                                            case (int)FF_ID_PARAM_InspTime:
+                                            case FF_ID_PARAM_InspTime:
                                                 bloft.iIE = d1;
                                                 break;
-                                            case (int)FF_ID_PARAM_InspTriggle:
+                                            case FF_ID_PARAM_InspTriggle:
                                                 bloft.iInspTriggle = d1;
                                                 break;
-                                            case (int)FF_ID_PARAM_ExpLevel:
+                                            case FF_ID_PARAM_ExpLevel:
                                                 bloft.iExpLevel = d1;
                                                 break;
-                                            case (int)FF_ID_PARAM_HZ:
+                                            case FF_ID_PARAM_HZ:
                                                 bloft.iHz = d1;
                                                 break;
-                                            case (int)FF_ID_PARAM_SN:
+                                            case FF_ID_PARAM_SN:
                                                 bloft.iSn = d1;
                                                 break;
-                                            case (int)FF_ID_PARAM_VER:
+                                            case FF_ID_PARAM_VER:
                                                 bloft.iVer = d1;
                                                 break;
-                                            case (int)FF_ID_PARAM_InspSense:
+                                            case FF_ID_PARAM_InspSense:
                                                 bloft.iInspSense = d1;
                                                 break;
                                             //新增V2.1上位机参数
-                                            case (int)FF_ID_PARAM_PWM_4:
+                                            case FF_ID_PARAM_PWM_4:
                                                 bloft.iPWM4 = d1;
                                                 break;
-                                            case (int)FF_ID_PARAM_PWM_10:
+                                            case FF_ID_PARAM_PWM_10:
                                                 bloft.iPWM10 = d1;
                                                 break;
-                                            case (int)FF_ID_PARAM_PWM_25:
+                                            case FF_ID_PARAM_PWM_25:
                                                 bloft.iPWM25 = d1;
                                                 break;
-                                            case (int)FF_ID_PARAM_P_0:
+                                            case FF_ID_PARAM_P_0:
                                                 bloft.iP0 = d1;
                                                 break;
-                                            case (int)FF_ID_PARAM_P_4:
+                                            case FF_ID_PARAM_P_4:
                                                 bloft.iP4 = d1;
                                                 break;
-                                            case (int)FF_ID_PARAM_P_10:
+                                            case FF_ID_PARAM_P_10:
                                                 bloft.iP10 = d1;
                                                 break;
-                                            case (int)FF_ID_PARAM_P_25:
+                                            case FF_ID_PARAM_P_25:
                                                 bloft.iP25 = d1;
                                                 break;
-                                            case (int)FF_ID_PARAM_F_0:
+                                            case FF_ID_PARAM_F_0:
                                                 bloft.iF0 = d1;
                                                 break;
-                                            case (int)FF_ID_PARAM_F_4:
+                                            case FF_ID_PARAM_F_4:
                                                 bloft.iF4 = d1;
                                                 break;
-                                            case (int)FF_ID_PARAM_F_10:
+                                            case FF_ID_PARAM_F_10:
                                                 bloft.iF10 = d1;
                                                 break;
-                                            case (int)FF_ID_PARAM_F_25:
+                                            case FF_ID_PARAM_F_25:
                                                 bloft.iF25 = d1;
                                                 break;
                                         }
@@ -785,8 +785,8 @@ namespace DRATEREX.Analysis
                                 {
                                     if (blockNum > 0)
                                     {
-                                        bloft.PressList.Add((float)((UInt16)d1));
-                                        bloft.FlowList.Add((float)d2);
+                                        bloft.PressList.Add((UInt16)d1);
+                                        bloft.FlowList.Add(d2);
                                         // pStart is a running sample index across the whole file,
                                         // so events, breaths and oximeter items are stored with
                                         // global positions.
@@ -806,24 +806,24 @@ namespace DRATEREX.Analysis
                                     breathNum++;
                                 }
                                 break;
-                            case (int)FF_ID_EVENT://事件命令
+                            case FF_ID_EVENT://事件命令
                                 this.DecodeEvent(bytes, out type, out d1, out d2, out d3);
                                 {
                                     switch (type)
                                     {
-                                        case (int)FF_ID_EVENT_SNORE:
+                                        case FF_ID_EVENT_SNORE:
                                             break;
-                                        case (int)FF_ID_EVENT_FLAT:
+                                        case FF_ID_EVENT_FLAT:
                                             break;
-                                        case (int)FF_ID_EVENT_APNEA:
+                                        case FF_ID_EVENT_APNEA:
                                             if (blockNum > 0)
                                             {
                                                 bloft.v3Event.Add(new TEvent() { iStart = pStart, iLen = (UInt16)d1 });
                                             }
                                             break;
-                                        case (int)FF_ID_EVENT_HYP:
+                                        case FF_ID_EVENT_HYP:
                                             break;
-                                        case (int)FF_ID_EVENT_FH:
+                                        case FF_ID_EVENT_FH:
                                             break;
                                     }
                                 }
@@ -834,11 +834,11 @@ namespace DRATEREX.Analysis
                                     if (blockNum > 0)
                                     {
                                         bloft.iModelList.Add(d2);
-                                        bloft.PCList.Add((float)d1);
+                                        bloft.PCList.Add(d1);
                                     }
                                 }
                                 break;
-                            case (int)FF_ID_STATE://n次呼吸参数命令
+                            case FF_ID_STATE://n次呼吸参数命令
                                 this.DecodeSTATE(bytes, out type, out d1);
                                 {
                                     if (blockNum > 0)
@@ -849,33 +849,33 @@ namespace DRATEREX.Analysis
                                             // absorb-time value opens a new breath and the
                                             // add-humidity value adds it to the block, so a group
                                             // that is cut short is dropped.
-                                            case (int)FF_ID_STATE_ABSORBTIME:
+                                            case FF_ID_STATE_ABSORBTIME:
                                                 v3BreathItem = new V3Breath();
                                                 v3BreathItem.V3Start = pStart;
                                                 v3BreathItem.V3iInsp = d1;
                                                 break;
-                                            case (int)FF_ID_STATE_CALLTIME:
+                                            case FF_ID_STATE_CALLTIME:
                                                 v3BreathItem.V3iExp = d1;
                                                 break;
-                                            case (int)FF_ID_STATE_TV:
+                                            case FF_ID_STATE_TV:
                                                 v3BreathItem.V3TV = d1;
                                                 break;
-                                            case (int)FF_ID_STATE_LEAKAGE:
+                                            case FF_ID_STATE_LEAKAGE:
                                                 v3BreathItem.V3Leakage = d1;
                                                 break;
-                                            case (int)FF_ID_STATE_FREQUENCY:
+                                            case FF_ID_STATE_FREQUENCY:
                                                 v3BreathItem.V3BPM = d1;
                                                 break;
-                                            case (int)FF_ID_STATE_QTEM:
+                                            case FF_ID_STATE_QTEM:
                                                 v3BreathItem.V3qTem = d1;
                                                 break;
-                                            case (int)FF_ID_STATE_QHUM:
+                                            case FF_ID_STATE_QHUM:
                                                 v3BreathItem.V3qHum = d1;
                                                 break;
-                                            case (int)FF_ID_STATE_GHUM:
+                                            case FF_ID_STATE_GHUM:
                                                 v3BreathItem.V3gHum = d1;
                                                 break;
-                                            case (int)FF_ID_STATE_ADDHUM:
+                                            case FF_ID_STATE_ADDHUM:
                                                 v3BreathItem.V3AddHum = d1;
                                                 bloft.v3Breath.Add(v3BreathItem);
                                                 break;
@@ -883,7 +883,7 @@ namespace DRATEREX.Analysis
                                     }
                                 }
                                 break;
-                            case (int)FF_ID_SPO:
+                            case FF_ID_SPO:
                                 this.DecodeSPO(bytes, out type, out d1);
                                 {
                                     if (blockNum > 0)
@@ -922,7 +922,7 @@ namespace DRATEREX.Analysis
                                                 t.SpO2Reperfusio = d1;
                                                 break;
                                             case FF_ID_SPO_PLUSELINE:
-                                                t.PulseLineList.Add((float)d1);
+                                                t.PulseLineList.Add(d1);
                                                 break;
                                         }
                                     }
@@ -1853,8 +1853,8 @@ namespace DRATEREX.Analysis
                 }
                 if (pulseAvgCalCount > 0 && spo2AvgCalCount > 0)
                 {
-                    PulseAvg = (int)breathItemCount / pulseAvgCalCount;
-                    Spo2Avg = (int)blankNum / spo2AvgCalCount;
+                    PulseAvg = breathItemCount / pulseAvgCalCount;
+                    Spo2Avg = blankNum / spo2AvgCalCount;
                 }
             }
         }
@@ -1934,7 +1934,7 @@ namespace DRATEREX.Analysis
             PressAvg = 0;
             PressMin = 300;
             PressMax = 0;
-            int count = (int)prList.Count();
+            int count = prList.Count();
             int pr;
             for (int i = 0; i < count; i++)
             {
@@ -2040,7 +2040,7 @@ namespace DRATEREX.Analysis
                 }
                 if (insp)
                 {
-                    passIpCount = passIpCount + (int)Math.Abs(Math.Round((double)(fmV1 - fdlLevel)));
+                    passIpCount = passIpCount + (int)Math.Abs(Math.Round(fmV1 - fdlLevel));
                     ipAllFlow = ipAllFlow + fwList[i];
                     passEpCount = passEpCount + 1;
                 }
@@ -2168,7 +2168,7 @@ namespace DRATEREX.Analysis
                 }
                 if (insp)
                 {
-                    passIpCount = passIpCount + (int)Math.Abs(Math.Round((double)(fmV1 - fdlLevel)));
+                    passIpCount = passIpCount + (int)Math.Abs(Math.Round(fmV1 - fdlLevel));
                 }
                 else
                 {
