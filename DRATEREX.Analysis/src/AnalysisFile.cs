@@ -760,7 +760,7 @@ namespace DRATEREX.Analysis
             // 读取 4K 字节
             byte[] data = new byte[4096];
             // cmdCodes 里存放过滤的字节
-            Queue<byte> cmdCodes1 = new Queue<byte>(4);
+            Queue<byte> cmdQueue = new Queue<byte>(4);
             for (int iHeader = 0; iHeader < fLength / 4096; iHeader++)
             {
                 sfStream.Read(data, 0, 4096);   // 读取 4K 字节
@@ -769,12 +769,12 @@ namespace DRATEREX.Analysis
                 // packets here are not assumed to sit on 4-byte boundaries.
                 for (int j = 0; j < 4096; j++)
                 {
-                    cmdCodes1.Enqueue(data[j]);
-                    if (cmdCodes1.Count < 4)
+                    cmdQueue.Enqueue(data[j]);
+                    if (cmdQueue.Count < 4)
                     {
                         continue;
                     }
-                    cmdCodes = cmdCodes1.ToArray();
+                    cmdCodes = cmdQueue.ToArray();
 
                     // A packet starts with a byte of 128 or more and its other three bytes are
                     // below 128. On a mismatch only the oldest byte is dropped, so the reader
@@ -783,12 +783,12 @@ namespace DRATEREX.Analysis
                     // reading resumes at 0x05.
                     if (cmdCodes[0] < 128 || cmdCodes[1] >= 128 || cmdCodes[2] >= 128 || cmdCodes[3] >= 128)
                     {
-                        cmdCodes1.Dequeue();
+                        cmdQueue.Dequeue();
                         continue;
                     }
                     // Once a packet is accepted its four bytes are consumed, so the next packet
                     // starts with the byte after it.
-                    cmdCodes1.Clear();
+                    cmdQueue.Clear();
 
                     int nCurType = DecodeType(cmdCodes);
                     switch (nCurType)
@@ -1361,9 +1361,9 @@ namespace DRATEREX.Analysis
         {
             evsFile.ModifyEvent(evt);
         }
-        public TEvent CreateEvent(int start, int len, int type,Byte iValidation ,int boockId)
+        public TEvent CreateEvent(int start, int len, int type,Byte iValidation ,int blockId)
         {
-            return new TEvent { iStart = start, iLen = (UInt16)len, iType = (Byte)type, iValidation = iValidation, BlockID = (Byte)boockId };
+            return new TEvent { iStart = start, iLen = (UInt16)len, iType = (Byte)type, iValidation = iValidation, BlockID = (Byte)blockId };
         }
         #endregion
 
@@ -1455,8 +1455,8 @@ namespace DRATEREX.Analysis
                 v2 = V3BreathList[j + 1].V3TV;
                 // A previous volume of zero makes the ratio infinite or NaN, so the pair is not
                 // taken as a candidate.
-                double ab =  (v1 -v2)*1.0/v1*100;        // 判断小的潮气量
-                if (ab>30 &&  ab < 70)
+                double fall =  (v1 -v2)*1.0/v1*100;        // 判断小的潮气量
+                if (fall>30 &&  fall < 70)
                 {
                     evt = new TEvent();
                     evt.iStart = V3BreathList[j+1].V3Start;
@@ -1464,8 +1464,8 @@ namespace DRATEREX.Analysis
                     {
                         v1 = V3BreathList[m].V3TV;
                         v2 = V3BreathList[m + 1].V3TV;
-                        double bc = (v2 - v1) * 1.0 / v2 * 100;        // 判断大的潮气量
-                        if(bc>30 && bc<70)
+                        double rise = (v2 - v1) * 1.0 / v2 * 100;        // 判断大的潮气量
+                        if(rise>30 && rise<70)
                         {
                             int len = V3BreathList[m].V3Start - evt.iStart;
                             // len must be over 950 samples, which is 9.5 s at 100 Hz. For example,
@@ -2072,17 +2072,17 @@ namespace DRATEREX.Analysis
                         {
                             DrawPulseLineList = new List<float>(DrawPressList.Length);
                         }
-                        Oximeter Temp = tblockinfo.OximeterList[k];
+                        Oximeter oximeter = tblockinfo.OximeterList[k];
                         // If the pulse line lags a record's start by more than 100 samples, it is
                         // padded with zeros up to that start. The record's waveform points are
                         // then appended right after the existing ones.
-                        if (DrawPulseLineList.Count < Temp.Start - 100)
+                        if (DrawPulseLineList.Count < oximeter.Start - 100)
                         {
-                            float[] emptyArray = new float[Temp.Start - DrawPulseLineList.Count];
+                            float[] emptyArray = new float[oximeter.Start - DrawPulseLineList.Count];
                             DrawPulseLineList.AddRange(emptyArray);
                         }
-                        DrawPulseLineList.AddRange(Temp.PulseLineList);
-                        OximeterList.Add(Temp);
+                        DrawPulseLineList.AddRange(oximeter.PulseLineList);
+                        OximeterList.Add(oximeter);
                     }
                 }
             }
@@ -2103,16 +2103,16 @@ namespace DRATEREX.Analysis
                     {
                         DrawPulseLineList = new List<float>(DrawPressList.Length);
                     }
-                    Oximeter Temp = tblockinfo.OximeterList[k];
+                    Oximeter oximeter = tblockinfo.OximeterList[k];
                     // Record starts are moved into the section's own sample indexes.
-                    Temp.Start = tblockinfo.OximeterList[k].Start - offset;
-                    if (DrawPulseLineList.Count < Temp.Start - 100)
+                    oximeter.Start = tblockinfo.OximeterList[k].Start - offset;
+                    if (DrawPulseLineList.Count < oximeter.Start - 100)
                     {
-                        float[] emptyArray = new float[Temp.Start - DrawPulseLineList.Count];
+                        float[] emptyArray = new float[oximeter.Start - DrawPulseLineList.Count];
                         DrawPulseLineList.AddRange(emptyArray);
                     }
-                    DrawPulseLineList.AddRange(Temp.PulseLineList);
-                    OximeterList.Add(Temp);
+                    DrawPulseLineList.AddRange(oximeter.PulseLineList);
+                    OximeterList.Add(oximeter);
                 }
 
             }

@@ -163,14 +163,14 @@ namespace DRATEREX.Analysis
             sfFilePath = filePath;
 
             int blockNum = 0;
-            int breathNum = 0;
+            int sampleCount = 0;
 
             int type, d1, d2, d3, bytes_type;
             byte[] bytes = new byte[6];
             byte[] readBytes = new byte[4096];
 
 
-            TBlockInfo bloft = new TBlockInfo();
+            TBlockInfo blockInfo = new TBlockInfo();
             // HZ is set to 10, the S1 sample rate. Later code tells S1 from V3 by checking whether
             // HZ is 10 or 100.
             HZ = 10;
@@ -241,52 +241,52 @@ namespace DRATEREX.Analysis
                                                 // The block is a value that gets edited locally, so
                                                 // it has to be written back into the list before a
                                                 // new one replaces it.
-                                                BlockList[blockNum - 1] = bloft;
-                                                bloft = new TBlockInfo();
-                                                bloft.ID = BlankID;
-                                                bloft.PressList = new List<float>();
-                                                bloft.FlowList = new List<float>();
-                                                bloft.FlowBaseList = new List<float>();
+                                                BlockList[blockNum - 1] = blockInfo;
+                                                blockInfo = new TBlockInfo();
+                                                blockInfo.ID = BlankID;
+                                                blockInfo.PressList = new List<float>();
+                                                blockInfo.FlowList = new List<float>();
+                                                blockInfo.FlowBaseList = new List<float>();
                                                 blockNum++;
-                                                BlockList.Add(bloft);
+                                                BlockList.Add(blockInfo);
                                             }
 
                                             blockNum++;
-                                            bloft = new TBlockInfo();
-                                            bloft.ID = blockNum;
-                                            bloft.iStartYear = 2000 + d1;
-                                            bloft.iStartMon = d2;
-                                            bloft.iStartDay = d3;
-                                            bloft.iEndSec = 0;
-                                            bloft.PressList = new List<float>();
-                                            bloft.FlowList = new List<float>();
-                                            bloft.FlowBaseList = new List<float>();
-                                            BlockList.Add(bloft);
+                                            blockInfo = new TBlockInfo();
+                                            blockInfo.ID = blockNum;
+                                            blockInfo.iStartYear = 2000 + d1;
+                                            blockInfo.iStartMon = d2;
+                                            blockInfo.iStartDay = d3;
+                                            blockInfo.iEndSec = 0;
+                                            blockInfo.PressList = new List<float>();
+                                            blockInfo.FlowList = new List<float>();
+                                            blockInfo.FlowBaseList = new List<float>();
+                                            BlockList.Add(blockInfo);
 
                                         }
                                         break;
                                     case FF_ID_SWITCH_ONTIME:
                                         if (blockNum > 0)
                                         {
-                                            bloft.iStartHour = d1;
-                                            bloft.iStartMinute = d2;
-                                            bloft.iStartSec = d3;
+                                            blockInfo.iStartHour = d1;
+                                            blockInfo.iStartMinute = d2;
+                                            blockInfo.iStartSec = d3;
                                         }
                                         break;
                                     case FF_ID_SWITCH_OFFDATE:
                                         if (blockNum > 0)
                                         {
-                                            bloft.iEndYear = 2000 + d1;
-                                            bloft.iEndMon = d2;
-                                            bloft.iEndDay = d3;
+                                            blockInfo.iEndYear = 2000 + d1;
+                                            blockInfo.iEndMon = d2;
+                                            blockInfo.iEndDay = d3;
                                         }
                                         break;
                                     case FF_ID_SWITCH_OFFTIME:
                                         if (blockNum > 0)
                                         {
-                                            bloft.iEndHour = d1;
-                                            bloft.iEndMinute = d2;
-                                            bloft.iEndSec = d3;
+                                            blockInfo.iEndHour = d1;
+                                            blockInfo.iEndMinute = d2;
+                                            blockInfo.iEndSec = d3;
                                         }
                                         break;
                                 }
@@ -300,92 +300,92 @@ namespace DRATEREX.Analysis
                                     switch (type)
                                     {
                                         case FF_ID_PARAM_RampTime:
-                                            bloft.iRamp = d1;
+                                            blockInfo.iRamp = d1;
                                             break;
                                         case FF_ID_PARAM_HumidityLevel:
-                                            bloft.iHumidity = d1;
+                                            blockInfo.iHumidity = d1;
                                             break;
                                         case FF_ID_PARAM_AutoOn:
-                                            bloft.iAutoOn = d1;
+                                            blockInfo.iAutoOn = d1;
                                             break;
                                         case FF_ID_PARAM_AutoOff:
-                                            bloft.iAutoOff = d1;
+                                            blockInfo.iAutoOff = d1;
                                             break;
                                         case FF_ID_PARAM_WorkMode:
-                                            bloft.iWorkMode = d1;
+                                            blockInfo.iWorkMode = d1;
                                             break;
                                         case FF_ID_PARAM_Pressure:
-                                            bloft.iPressure = d1;
+                                            blockInfo.iPressure = d1;
                                             break;
                                         case FF_ID_PARAM_MaxPress:
-                                            bloft.iMaxPress = d1;
+                                            blockInfo.iMaxPress = d1;
                                             break;
                                         case FF_ID_PARAM_MinPress:
-                                            bloft.iMinPress = d1;
+                                            blockInfo.iMinPress = d1;
                                             break;
                                         case FF_ID_PARAM_IPAP:
-                                            bloft.iIPAP = d1;
+                                            blockInfo.iIPAP = d1;
                                             break;
                                         case FF_ID_PARAM_EPAP:
-                                            bloft.iEPAP = d1;
+                                            blockInfo.iEPAP = d1;
                                             break;
                                         case FF_ID_PARAM_BackRate:
-                                            bloft.iBackRate = d1;
+                                            blockInfo.iBackRate = d1;
                                             break;
                                         case FF_ID_PARAM_InspTime:
-                                            bloft.iIE = d1;
+                                            blockInfo.iIE = d1;
                                             break;
                                         case FF_ID_PARAM_InspTriggle:
-                                            bloft.iInspTriggle = d1;
+                                            blockInfo.iInspTriggle = d1;
                                             break;
                                         case FF_ID_PARAM_ExpLevel:
-                                            bloft.iExpLevel = d1;
+                                            blockInfo.iExpLevel = d1;
                                             break;
                                         case FF_ID_PARAM_HZ:
-                                            bloft.iHz = d1;
+                                            blockInfo.iHz = d1;
                                             break;
                                         case FF_ID_PARAM_SN:
-                                            bloft.iSn = d1;
+                                            blockInfo.iSn = d1;
                                             break;
                                         case FF_ID_PARAM_VER:
-                                            bloft.iVer = d1;
+                                            blockInfo.iVer = d1;
                                             break;
                                         case FF_ID_PARAM_InspSense:
-                                            bloft.iInspSense = d1;
+                                            blockInfo.iInspSense = d1;
                                             break;
                                         //新增V2.1上位机参数
                                         case FF_ID_PARAM_PWM_4:
-                                            bloft.iPWM4 = d1;
+                                            blockInfo.iPWM4 = d1;
                                             break;
                                         case FF_ID_PARAM_PWM_10:
-                                            bloft.iPWM10 = d1;
+                                            blockInfo.iPWM10 = d1;
                                             break;
                                         case FF_ID_PARAM_PWM_25:
-                                            bloft.iPWM25 = d1;
+                                            blockInfo.iPWM25 = d1;
                                             break;
                                         case FF_ID_PARAM_P_0:
-                                            bloft.iP0 = d1;
+                                            blockInfo.iP0 = d1;
                                             break;
                                         case FF_ID_PARAM_P_4:
-                                            bloft.iP4 = d1;
+                                            blockInfo.iP4 = d1;
                                             break;
                                         case FF_ID_PARAM_P_10:
-                                            bloft.iP10 = d1;
+                                            blockInfo.iP10 = d1;
                                             break;
                                         case FF_ID_PARAM_P_25:
-                                            bloft.iP25 = d1;
+                                            blockInfo.iP25 = d1;
                                             break;
                                         case FF_ID_PARAM_F_0:
-                                            bloft.iF0 = d1;
+                                            blockInfo.iF0 = d1;
                                             break;
                                         case FF_ID_PARAM_F_4:
-                                            bloft.iF4 = d1;
+                                            blockInfo.iF4 = d1;
                                             break;
                                         case FF_ID_PARAM_F_10:
-                                            bloft.iF10 = d1;
+                                            blockInfo.iF10 = d1;
                                             break;
                                         case FF_ID_PARAM_F_25:
-                                            bloft.iF25 = d1;
+                                            blockInfo.iF25 = d1;
                                             break;
                                     }
                                 }
@@ -405,11 +405,11 @@ namespace DRATEREX.Analysis
                                 }
                                 if (blockNum > 0)
                                 {
-                                    bloft.PressList.Add((UInt16)d1);
-                                    bloft.FlowList.Add(d2);
-                                    bloft.FlowBaseList.Add(d2);
+                                    blockInfo.PressList.Add((UInt16)d1);
+                                    blockInfo.FlowList.Add(d2);
+                                    blockInfo.FlowBaseList.Add(d2);
                                 }
-                                breathNum++;
+                                sampleCount++;
                             }
                             break;
                     }
@@ -417,9 +417,9 @@ namespace DRATEREX.Analysis
             }
             // This writes the last block back, because the loop only stores a block when the next
             // power-on appears.
-            if (bloft.ID > 0)
+            if (blockInfo.ID > 0)
             {
-                BlockList[blockNum - 1] = bloft;
+                BlockList[blockNum - 1] = blockInfo;
             }
 
             }
@@ -442,37 +442,37 @@ namespace DRATEREX.Analysis
 
                 for (int i = 0; i < BlockList.Count; i++)
                 {
-                    bloft = BlockList[i];
-                    breathNum = bloft.PressList.Count;
-                    float[] flow_f = new float[breathNum];
-                    float[] flowBase_f = new float[breathNum];
+                    blockInfo = BlockList[i];
+                    sampleCount = blockInfo.PressList.Count;
+                    float[] flow_f = new float[sampleCount];
+                    float[] flowBase_f = new float[sampleCount];
 
-                    bloft.FlowList.CopyTo(flow_f);
+                    blockInfo.FlowList.CopyTo(flow_f);
                     // This overwrites flow_f with the base flow, so both filtered arrays start
                     // from FlowBaseList and only their filter strength differs (50 against 3).
-                    bloft.FlowBaseList.CopyTo(flow_f);
-                    bloft.FlowBaseList.CopyTo(flowBase_f);
+                    blockInfo.FlowBaseList.CopyTo(flow_f);
+                    blockInfo.FlowBaseList.CopyTo(flowBase_f);
 
                     // A smaller FEnd gives a heavier smoothing, so the base line (3) follows the
                     // signal far more slowly than the flow (50).
                     LowPass_Float(ref flow_f, 50);
                     LowPass_Float(ref flowBase_f, 3);
 
-                    var pList = bloft.PressList;
-                    var fList = bloft.FlowList;
-                    var ffList = bloft.FlowBaseList;
+                    var pList = blockInfo.PressList;
+                    var fList = blockInfo.FlowList;
+                    var ffList = blockInfo.FlowBaseList;
 
                     LowPass_Float(ref pList, 20);
                     LowPass_Float(ref fList, 50);
                     LowPass_Float(ref ffList, 3);
 
-                    bloft.PressList = pList;
-                    bloft.FlowList = fList;
-                    bloft.FlowBaseList = ffList;
+                    blockInfo.PressList = pList;
+                    blockInfo.FlowList = fList;
+                    blockInfo.FlowBaseList = ffList;
 
-                    bloft.Flow_f = flow_f;
-                    bloft.FlowBase_f = flowBase_f;
-                    BlockList[i] = bloft;
+                    blockInfo.Flow_f = flow_f;
+                    blockInfo.FlowBase_f = flowBase_f;
+                    BlockList[i] = blockInfo;
                 }
 
 
@@ -546,20 +546,20 @@ namespace DRATEREX.Analysis
         {
             sfFilePath = filePath;
             int blockNum = 0;
-            int breathNum = 0;
+            int sampleCount = 0;
 
             int type, d1, d2, d3, bytes_type;
             byte[] bytes = new byte[6];
 
 
-            TBlockInfo bloft = new TBlockInfo();
+            TBlockInfo blockInfo = new TBlockInfo();
 
             HZ = 100;
             BreathList = new List<TBreath>();
             EventList = new List<TEvent>();
             BlockList = new List<TBlockInfo>();
-            Oximeter t = new Oximeter();
-            t.PulseLineList = new List<float>();
+            Oximeter oximeter = new Oximeter();
+            oximeter.PulseLineList = new List<float>();
             FileName = Path.GetFileName(filePath);
             if (FileName.Substring(FileName.Length - 1, 1) == "1")
             {
@@ -621,60 +621,60 @@ namespace DRATEREX.Analysis
                                             {
                                                 if (BlockList.Count > 0)//判断是否是新旧块衔接
                                                 {
-                                                    BlockList[blockNum - 1] = bloft;
-                                                    bloft = new TBlockInfo();
-                                                    bloft.ID = BlankID;
-                                                    bloft.PressList = new List<float>();
-                                                    bloft.FlowList = new List<float>();
-                                                    bloft.FlowBaseList = new List<float>();
-                                                    bloft.PCList = new List<float>();
-                                                    bloft.v3Breath = new List<V3Breath>();
-                                                    bloft.v3Event = new List<TEvent>();
-                                                    bloft.iModelList = new List<int>();
-                                                    bloft.OximeterList = new List<Oximeter>();
+                                                    BlockList[blockNum - 1] = blockInfo;
+                                                    blockInfo = new TBlockInfo();
+                                                    blockInfo.ID = BlankID;
+                                                    blockInfo.PressList = new List<float>();
+                                                    blockInfo.FlowList = new List<float>();
+                                                    blockInfo.FlowBaseList = new List<float>();
+                                                    blockInfo.PCList = new List<float>();
+                                                    blockInfo.v3Breath = new List<V3Breath>();
+                                                    blockInfo.v3Event = new List<TEvent>();
+                                                    blockInfo.iModelList = new List<int>();
+                                                    blockInfo.OximeterList = new List<Oximeter>();
                                                     blockNum++;
-                                                    BlockList.Add(bloft);
+                                                    BlockList.Add(blockInfo);
                                                 }
                                                 blockNum++;
-                                                bloft = new TBlockInfo();
-                                                bloft.ID = blockNum;
-                                                bloft.iStartYear = 2000 + d1;
-                                                bloft.iStartMon = d2;
-                                                bloft.iStartDay = d3;
-                                                bloft.iEndSec = 0;
-                                                bloft.PressList = new List<float>();
-                                                bloft.FlowList = new List<float>();
-                                                bloft.FlowBaseList = new List<float>();
-                                                bloft.PCList = new List<float>();
-                                                bloft.v3Breath = new List<V3Breath>();
-                                                bloft.v3Event = new List<TEvent>();
-                                                bloft.iModelList = new List<int>();
-                                                bloft.OximeterList = new List<Oximeter>();
-                                                BlockList.Add(bloft);
+                                                blockInfo = new TBlockInfo();
+                                                blockInfo.ID = blockNum;
+                                                blockInfo.iStartYear = 2000 + d1;
+                                                blockInfo.iStartMon = d2;
+                                                blockInfo.iStartDay = d3;
+                                                blockInfo.iEndSec = 0;
+                                                blockInfo.PressList = new List<float>();
+                                                blockInfo.FlowList = new List<float>();
+                                                blockInfo.FlowBaseList = new List<float>();
+                                                blockInfo.PCList = new List<float>();
+                                                blockInfo.v3Breath = new List<V3Breath>();
+                                                blockInfo.v3Event = new List<TEvent>();
+                                                blockInfo.iModelList = new List<int>();
+                                                blockInfo.OximeterList = new List<Oximeter>();
+                                                BlockList.Add(blockInfo);
                                             }
                                             break;
                                         case FF_ID_SWITCH_ONTIME:
                                             if (blockNum > 0)
                                             {
-                                                bloft.iStartHour = d1;
-                                                bloft.iStartMinute = d2;
-                                                bloft.iStartSec = d3;
+                                                blockInfo.iStartHour = d1;
+                                                blockInfo.iStartMinute = d2;
+                                                blockInfo.iStartSec = d3;
                                             }
                                             break;
                                         case FF_ID_SWITCH_OFFDATE:
                                             if (blockNum > 0)
                                             {
-                                                bloft.iEndYear = 2000 + d1;
-                                                bloft.iEndMon = d2;
-                                                bloft.iEndDay = d3;
+                                                blockInfo.iEndYear = 2000 + d1;
+                                                blockInfo.iEndMon = d2;
+                                                blockInfo.iEndDay = d3;
                                             }
                                             break;
                                         case FF_ID_SWITCH_OFFTIME:
                                             if (blockNum > 0)
                                             {
-                                                bloft.iEndHour = d1;
-                                                bloft.iEndMinute = d2;
-                                                bloft.iEndSec = d3;
+                                                blockInfo.iEndHour = d1;
+                                                blockInfo.iEndMinute = d2;
+                                                blockInfo.iEndSec = d3;
                                             }
                                             break;
                                     }
@@ -689,92 +689,92 @@ namespace DRATEREX.Analysis
                                         switch (type)
                                         {
                                             case FF_ID_PARAM_RampTime:
-                                                bloft.iRamp = d1;
+                                                blockInfo.iRamp = d1;
                                                 break;
                                             case FF_ID_PARAM_HumidityLevel:
-                                                bloft.iHumidity = d1;
+                                                blockInfo.iHumidity = d1;
                                                 break;
                                             case FF_ID_PARAM_AutoOn:
-                                                bloft.iAutoOn = d1;
+                                                blockInfo.iAutoOn = d1;
                                                 break;
                                             case FF_ID_PARAM_AutoOff:
-                                                bloft.iAutoOff = d1;
+                                                blockInfo.iAutoOff = d1;
                                                 break;
                                             case FF_ID_PARAM_WorkMode:
-                                                bloft.iWorkMode = d1;
+                                                blockInfo.iWorkMode = d1;
                                                 break;
                                             case FF_ID_PARAM_Pressure:
-                                                bloft.iPressure = d1;
+                                                blockInfo.iPressure = d1;
                                                 break;
                                             case FF_ID_PARAM_MaxPress:
-                                                bloft.iMaxPress = d1;
+                                                blockInfo.iMaxPress = d1;
                                                 break;
                                             case FF_ID_PARAM_MinPress:
-                                                bloft.iMinPress = d1;
+                                                blockInfo.iMinPress = d1;
                                                 break;
                                             case FF_ID_PARAM_IPAP:
-                                                bloft.iIPAP = d1;
+                                                blockInfo.iIPAP = d1;
                                                 break;
                                             case FF_ID_PARAM_EPAP:
-                                                bloft.iEPAP = d1;
+                                                blockInfo.iEPAP = d1;
                                                 break;
                                             case FF_ID_PARAM_BackRate:
-                                                bloft.iBackRate = d1;
+                                                blockInfo.iBackRate = d1;
                                                 break;
                                             case FF_ID_PARAM_InspTime:
-                                                bloft.iIE = d1;
+                                                blockInfo.iIE = d1;
                                                 break;
                                             case FF_ID_PARAM_InspTriggle:
-                                                bloft.iInspTriggle = d1;
+                                                blockInfo.iInspTriggle = d1;
                                                 break;
                                             case FF_ID_PARAM_ExpLevel:
-                                                bloft.iExpLevel = d1;
+                                                blockInfo.iExpLevel = d1;
                                                 break;
                                             case FF_ID_PARAM_HZ:
-                                                bloft.iHz = d1;
+                                                blockInfo.iHz = d1;
                                                 break;
                                             case FF_ID_PARAM_SN:
-                                                bloft.iSn = d1;
+                                                blockInfo.iSn = d1;
                                                 break;
                                             case FF_ID_PARAM_VER:
-                                                bloft.iVer = d1;
+                                                blockInfo.iVer = d1;
                                                 break;
                                             case FF_ID_PARAM_InspSense:
-                                                bloft.iInspSense = d1;
+                                                blockInfo.iInspSense = d1;
                                                 break;
                                             //新增V2.1上位机参数
                                             case FF_ID_PARAM_PWM_4:
-                                                bloft.iPWM4 = d1;
+                                                blockInfo.iPWM4 = d1;
                                                 break;
                                             case FF_ID_PARAM_PWM_10:
-                                                bloft.iPWM10 = d1;
+                                                blockInfo.iPWM10 = d1;
                                                 break;
                                             case FF_ID_PARAM_PWM_25:
-                                                bloft.iPWM25 = d1;
+                                                blockInfo.iPWM25 = d1;
                                                 break;
                                             case FF_ID_PARAM_P_0:
-                                                bloft.iP0 = d1;
+                                                blockInfo.iP0 = d1;
                                                 break;
                                             case FF_ID_PARAM_P_4:
-                                                bloft.iP4 = d1;
+                                                blockInfo.iP4 = d1;
                                                 break;
                                             case FF_ID_PARAM_P_10:
-                                                bloft.iP10 = d1;
+                                                blockInfo.iP10 = d1;
                                                 break;
                                             case FF_ID_PARAM_P_25:
-                                                bloft.iP25 = d1;
+                                                blockInfo.iP25 = d1;
                                                 break;
                                             case FF_ID_PARAM_F_0:
-                                                bloft.iF0 = d1;
+                                                blockInfo.iF0 = d1;
                                                 break;
                                             case FF_ID_PARAM_F_4:
-                                                bloft.iF4 = d1;
+                                                blockInfo.iF4 = d1;
                                                 break;
                                             case FF_ID_PARAM_F_10:
-                                                bloft.iF10 = d1;
+                                                blockInfo.iF10 = d1;
                                                 break;
                                             case FF_ID_PARAM_F_25:
-                                                bloft.iF25 = d1;
+                                                blockInfo.iF25 = d1;
                                                 break;
                                         }
                                     }
@@ -785,8 +785,8 @@ namespace DRATEREX.Analysis
                                 {
                                     if (blockNum > 0)
                                     {
-                                        bloft.PressList.Add((UInt16)d1);
-                                        bloft.FlowList.Add(d2);
+                                        blockInfo.PressList.Add((UInt16)d1);
+                                        blockInfo.FlowList.Add(d2);
                                         // pStart is a running sample index across the whole file,
                                         // so events, breaths and oximeter items are stored with
                                         // global positions.
@@ -800,10 +800,10 @@ namespace DRATEREX.Analysis
                                         int month = Int32.Parse(FileName.Substring(2, 2));
                                         int day = Int32.Parse(FileName.Substring(0, 2));
                                         DateTime starttime = new DateTime(year, month, day, 12, 00, 00);
-                                        bloft = InitBlock(blockNum, starttime);
-                                        BlockList.Add(bloft);
+                                        blockInfo = InitBlock(blockNum, starttime);
+                                        BlockList.Add(blockInfo);
                                     }
-                                    breathNum++;
+                                    sampleCount++;
                                 }
                                 break;
                             case FF_ID_EVENT://事件命令
@@ -818,7 +818,7 @@ namespace DRATEREX.Analysis
                                         case FF_ID_EVENT_APNEA:
                                             if (blockNum > 0)
                                             {
-                                                bloft.v3Event.Add(new TEvent() { iStart = pStart, iLen = (UInt16)d1 });
+                                                blockInfo.v3Event.Add(new TEvent() { iStart = pStart, iLen = (UInt16)d1 });
                                             }
                                             break;
                                         case FF_ID_EVENT_HYP:
@@ -833,8 +833,8 @@ namespace DRATEREX.Analysis
                                 {
                                     if (blockNum > 0)
                                     {
-                                        bloft.iModelList.Add(d2);
-                                        bloft.PCList.Add(d1);
+                                        blockInfo.iModelList.Add(d2);
+                                        blockInfo.PCList.Add(d1);
                                     }
                                 }
                                 break;
@@ -877,7 +877,7 @@ namespace DRATEREX.Analysis
                                                 break;
                                             case FF_ID_STATE_ADDHUM:
                                                 v3BreathItem.V3AddHum = d1;
-                                                bloft.v3Breath.Add(v3BreathItem);
+                                                blockInfo.v3Breath.Add(v3BreathItem);
                                                 break;
                                         }
                                     }
@@ -891,38 +891,38 @@ namespace DRATEREX.Analysis
                                         switch (type)
                                         {
                                             case FF_ID_SPO_VER:
-                                                t.Ver = d1;
+                                                oximeter.Ver = d1;
                                                 break;
                                             case FF_ID_SPO_POWER:
-                                                t.Power = d1;
+                                                oximeter.Power = d1;
                                                 // The power record closes an oximeter item. It is
                                                 // kept only when a state record has given it a
                                                 // non-zero start, and otherwise it is reset.
-                                                if (t.Start != 0)
+                                                if (oximeter.Start != 0)
                                                 {
-                                                    bloft.OximeterList.Add(t);
+                                                    blockInfo.OximeterList.Add(oximeter);
                                                 } else
                                                 {
-                                                    t = new Oximeter();
-                                                    t.PulseLineList = new List<float>();
+                                                    oximeter = new Oximeter();
+                                                    oximeter.PulseLineList = new List<float>();
                                                 }
                                                 break;
                                             case FF_ID_SPO_STATE:
-                                                t = new Oximeter();
-                                                t.PulseLineList = new List<float>();
-                                                t.Start = pStart;
+                                                oximeter = new Oximeter();
+                                                oximeter.PulseLineList = new List<float>();
+                                                oximeter.Start = pStart;
                                                 break;
                                             case FF_ID_SPO_SPO2:
-                                                t.SpO2 = d1;
+                                                oximeter.SpO2 = d1;
                                                 break;
                                             case FF_ID_SPO_PLUSE:
-                                                t.Pulse = d1;
+                                                oximeter.Pulse = d1;
                                                 break;
                                             case FF_ID_SPO_PORTINTO:
-                                                t.SpO2Reperfusio = d1;
+                                                oximeter.SpO2Reperfusio = d1;
                                                 break;
                                             case FF_ID_SPO_PLUSELINE:
-                                                t.PulseLineList.Add(d1);
+                                                oximeter.PulseLineList.Add(d1);
                                                 break;
                                         }
                                     }
@@ -933,9 +933,9 @@ namespace DRATEREX.Analysis
                         }
                     }
                 }
-                if (bloft.ID > 0)
+                if (blockInfo.ID > 0)
                 {
-                    BlockList[blockNum - 1] = bloft;
+                    BlockList[blockNum - 1] = blockInfo;
                 }
             }
             catch (Exception ex)
@@ -1026,7 +1026,7 @@ namespace DRATEREX.Analysis
             this.V3BreathList = new List<V3Breath>();
             TBlockInfo blockItem;
             V3Breath v3BreathItem;
-            int blankNum = 0;
+            int offset = 0;
             if (section == 0)
             {
                 for (int i = 0; i < BlockList.Count; i++)
@@ -1053,14 +1053,14 @@ namespace DRATEREX.Analysis
                     {
                         break;
                     }
-                    // blankNum adds up the sample counts of every block before the chosen section,
+                    // offset adds up the sample counts of every block before the chosen section,
                     // so global indices can be turned into indices within the section.
-                    blankNum += BlockList[i].PressList.Count;
+                    offset += BlockList[i].PressList.Count;
                 }
                 for (int j = 1; j < blockItem.v3Breath.Count - 1; j++)
                 {
                     v3BreathItem = blockItem.v3Breath[j];
-                    v3BreathItem.V3Start = blockItem.v3Breath[j - 1].V3Start - blankNum;
+                    v3BreathItem.V3Start = blockItem.v3Breath[j - 1].V3Start - offset;
                     if (j < blockItem.v3Breath.Count - 1)
                     {
                         v3BreathItem.V3NextxTime = blockItem.v3Breath[j + 1].V3iInsp;
@@ -1144,14 +1144,14 @@ namespace DRATEREX.Analysis
             evsFile.ModifyEvent(evt);
         }
 
-        public TEvent CreateEvent(int start, int len, int type, byte iValidation, int boockId)
+        public TEvent CreateEvent(int start, int len, int type, byte iValidation, int blockId)
         {
             TEvent evt = new TEvent();
             evt.iStart = start;
             evt.iLen = (ushort)len;
             evt.iType = (byte)type;
             evt.iValidation = iValidation;
-            evt.BlockID = (byte)boockId;
+            evt.BlockID = (byte)blockId;
             return evt;
         }
 
@@ -1213,17 +1213,17 @@ namespace DRATEREX.Analysis
             {
                 // This gives hours of data scaled by 100 Hz, so the indices are events per hour.
                 // Example: 360000 samples give 1 hour, and 12 events give an index of 12.0.
-                double getHZ = this.DrawPressList.Length / 3600.0 / 100;
+                double hours = this.DrawPressList.Length / 3600.0 / 100;
  
-                mAHI = Math.Round((this.mOSACount + this.mCSACount + this.mHICount) / getHZ, 1);
-                mAI = Math.Round((this.mOSACount + this.mCSACount) / getHZ, 1);
-                mHI = Math.Round((this.mHICount) / getHZ, 1);
-                mOSAIndex = Math.Round((this.mOSACount) / getHZ, 1);
-                mCSAIndex = Math.Round((this.mCSACount) / getHZ, 1);
+                mAHI = Math.Round((this.mOSACount + this.mCSACount + this.mHICount) / hours, 1);
+                mAI = Math.Round((this.mOSACount + this.mCSACount) / hours, 1);
+                mHI = Math.Round((this.mHICount) / hours, 1);
+                mOSAIndex = Math.Round((this.mOSACount) / hours, 1);
+                mCSAIndex = Math.Round((this.mCSACount) / hours, 1);
                 if (this.DrawPulseLineList.Count > 0)
                 {
-                    getHZ = this.DrawPulseLineList.Count / 3600.0 / 100;
-                    mODIIndex = Math.Round((this.mODICount) / getHZ, 1);
+                    hours = this.DrawPulseLineList.Count / 3600.0 / 100;
+                    mODIIndex = Math.Round((this.mODICount) / hours, 1);
                 }
                 
             }
@@ -1308,7 +1308,7 @@ namespace DRATEREX.Analysis
                 FlowBase_f = new float[n];
                 DrawFlowBaseList = new float[n];
             }
-            int blankNum = 0, pc = 0, draw_f = 0, draw_fb = 0;
+            int pressCount = 0, pc = 0, draw_f = 0, draw_fb = 0;
             int DrawLineColorCount = 0;
             DrawLineColorList = new int[n];
             int j = 0;
@@ -1316,39 +1316,39 @@ namespace DRATEREX.Analysis
             {
                 if (this.BlockList.Count > 0)
                 {
-                    TBlockInfo evctInfo;
+                    TBlockInfo blockInfo;
                     for (j = 0; j < this.BlockList.Count; j++)
                     {
-                        evctInfo = this.BlockList[j];
-                        if (evctInfo.PressList.Count > 0)
+                        blockInfo = this.BlockList[j];
+                        if (blockInfo.PressList.Count > 0)
                         {
-                            evctInfo.PressList.CopyTo(DrawPressList, blankNum);
-                            blankNum += evctInfo.PressList.Count;
+                            blockInfo.PressList.CopyTo(DrawPressList, pressCount);
+                            pressCount += blockInfo.PressList.Count;
                         }
-                        if (evctInfo.PCList != null && evctInfo.PCList.Count > 0)
+                        if (blockInfo.PCList != null && blockInfo.PCList.Count > 0)
                         {
-                            evctInfo.PCList.CopyTo(DrawPCList, pc);
-                            pc += evctInfo.PCList.Count;
+                            blockInfo.PCList.CopyTo(DrawPCList, pc);
+                            pc += blockInfo.PCList.Count;
                         }
-                        if (evctInfo.FlowList.Count > 0)
+                        if (blockInfo.FlowList.Count > 0)
                         {
-                            evctInfo.FlowList.CopyTo(DrawFlowList, draw_f);
-                            if (evctInfo.Flow_f != null)
+                            blockInfo.FlowList.CopyTo(DrawFlowList, draw_f);
+                            if (blockInfo.Flow_f != null)
                             {
-                                evctInfo.Flow_f.CopyTo(Flow_f, draw_f);
+                                blockInfo.Flow_f.CopyTo(Flow_f, draw_f);
                             }
-                            draw_f += evctInfo.FlowList.Count;
+                            draw_f += blockInfo.FlowList.Count;
                         }
-                        if (evctInfo.FlowBaseList.Count > 0)
+                        if (blockInfo.FlowBaseList.Count > 0)
                         {
-                            evctInfo.FlowBaseList.CopyTo(DrawFlowBaseList, draw_fb);
-                            evctInfo.FlowBase_f.CopyTo(FlowBase_f, draw_fb);
-                            draw_fb += evctInfo.FlowBaseList.Count;
+                            blockInfo.FlowBaseList.CopyTo(DrawFlowBaseList, draw_fb);
+                            blockInfo.FlowBase_f.CopyTo(FlowBase_f, draw_fb);
+                            draw_fb += blockInfo.FlowBaseList.Count;
                         }
-                        if (evctInfo.iModelList != null && evctInfo.iModelList.Count > 0)
+                        if (blockInfo.iModelList != null && blockInfo.iModelList.Count > 0)
                         {
-                            evctInfo.iModelList.CopyTo(DrawLineColorList, DrawLineColorCount);
-                            DrawLineColorCount += evctInfo.iModelList.Count;
+                            blockInfo.iModelList.CopyTo(DrawLineColorList, DrawLineColorCount);
+                            DrawLineColorCount += blockInfo.iModelList.Count;
                         }
                     }
                 }
@@ -1358,7 +1358,7 @@ namespace DRATEREX.Analysis
                 {
                     ShowBlockInfo = this.BlockList[0];
                 }
-                this.CalPress(this.DrawPressList.Take(blankNum).ToArray());
+                this.CalPress(this.DrawPressList.Take(pressCount).ToArray());
 
                 if (HZ == 10)
                     this.CalIsnpExp(this.DrawFlowList.ToArray(), this.Flow_f.ToArray(), this.FlowBase_f.ToArray());
@@ -1419,20 +1419,20 @@ namespace DRATEREX.Analysis
                         else
                         {
                             EventList.Clear();
-                            int blank = 0;
+                            int offset = 0;
                             // Event starts in the file are global. Subtracting the samples of
                             // earlier blocks makes them relative to the section shown.
-                            blank = BlockList.Where(T => T.ID < section).Sum(T => T.PressList.Count);
+                            offset = BlockList.Where(T => T.ID < section).Sum(T => T.PressList.Count);
                             List<TEvent> evts = new List<TEvent>();
                             evsFile.FindEvents(section, ref evts);
                             if (evts != null && evts.Count > 0)
                             {
-                                TEvent evencs;
+                                TEvent evt;
                                 for (int i = 0; i < evts.Count; i++)
                                 {
-                                    evencs = evts[i];
-                                    evencs.iStart = evencs.iStart - blank;
-                                    EventList.Add(evencs);
+                                    evt = evts[i];
+                                    evt.iStart = evt.iStart - offset;
+                                    EventList.Add(evt);
                                 }
 
                             }
@@ -1473,18 +1473,18 @@ namespace DRATEREX.Analysis
                         else
                         {
                             EventList.Clear();
-                            int blank = 0;
-                            blank = BlockList.Where(T => T.ID < section).Sum(T => T.PressList.Count);
+                            int offset = 0;
+                            offset = BlockList.Where(T => T.ID < section).Sum(T => T.PressList.Count);
                             List<TEvent> evts = new List<TEvent>();
                             evsFile.FindEvents(section, ref evts);
                             if (evts != null && evts.Count > 0)
                             {
-                                TEvent evencs;
+                                TEvent evt;
                                 for (int i = 0; i < evts.Count; i++)
                                 {
-                                    evencs = evts[i];
-                                    evencs.iStart = evencs.iStart - blank;
-                                    EventList.Add(evencs);
+                                    evt = evts[i];
+                                    evt.iStart = evt.iStart - offset;
+                                    EventList.Add(evt);
                                 }
 
                             }
@@ -1993,12 +1993,12 @@ namespace DRATEREX.Analysis
             bool insp, exp;
             int passIpCount = 0, passEpCount = 0;
             float ipAllFlow = 0;
-            int fwLen = 0;
+            int breathCount = 0;
             Dictionary<int, int> blockFLine = GetFlowBlock();
             insp = false;
             exp = true;
             InspExpList = new float[fwList.Length];
-            int bv = 0;
+            int lossCount = 0;
             // The scan starts at 10 so that i-1 stays in range.
             for (int i = 10; i < flow_f.Length - 2; i++)
             {
@@ -2009,33 +2009,33 @@ namespace DRATEREX.Analysis
                 InspExpList[i] = 0;
                 if (flow_f[i] == 0)
                 {
-                    bv = bv + 1;
+                    lossCount = lossCount + 1;
                 }
                 if (fdlLevel - fmV1 > 0.1 && ffm1 - ipVolume >= 0 && exp)
                 {
                     InspExpList[i] = 1;
                     insp = true;
                     exp = false;
-                    fwLen = fwLen + 1;
+                    breathCount = breathCount + 1;
 
                     // blockId comes from the first block whose cumulative end is past i. No match
                     // throws an exception.
                     BreathList.Add(new TBreath { iInsp = i, iLeak = fmV1, blockId = blockFLine.First(T => T.Value > i).Key });
 
-                    if (fwLen  > 1 )
+                    if (breathCount  > 1 )
                     {
-                        TBreath br = BreathList[fwLen - 2];
+                        TBreath br = BreathList[breathCount - 2];
                         // Zero-flow samples counted since the last inspiration are subtracted, so
                         // gaps do not make the breath look longer.
-                        br.iNextInsp = i - bv;
-                        BreathList[fwLen - 2] = br;
+                        br.iNextInsp = i - lossCount;
+                        BreathList[breathCount - 2] = br;
                         // The rate is 600 / samples per breath at 10 Hz. Example: 40 samples give
                         // 15 breaths per minute.
-                        br.iBPM =(float)(600.0 / ((BreathList[fwLen - 2].iNextInsp) - (BreathList[fwLen - 2].iInsp)));
-                        BreathList[fwLen - 2] = br;
-                        br.iMV = BreathList[fwLen - 2].iBPM * BreathList[fwLen - 2].iTV ;
-                        BreathList[fwLen - 2] = br;
-                        bv = 0;
+                        br.iBPM =(float)(600.0 / ((BreathList[breathCount - 2].iNextInsp) - (BreathList[breathCount - 2].iInsp)));
+                        BreathList[breathCount - 2] = br;
+                        br.iMV = BreathList[breathCount - 2].iBPM * BreathList[breathCount - 2].iTV ;
+                        BreathList[breathCount - 2] = br;
+                        lossCount = 0;
                     }
                 }
                 if (insp)
@@ -2053,8 +2053,8 @@ namespace DRATEREX.Analysis
                     InspExpList[i] = 2;
                     insp = false;
                     exp = true;
-                    if (fwLen > BreathList.Count) continue;
-                    TBreath br = BreathList[fwLen - 1];
+                    if (breathCount > BreathList.Count) continue;
+                    TBreath br = BreathList[breathCount - 1];
                     br.iExp = i;
                     if (DataVer == 1)
                     {
@@ -2065,30 +2065,30 @@ namespace DRATEREX.Analysis
                         br.iTV = (int)Math.Round(passIpCount * 1.0 / 2.0);
                     }
                     br.iIpAvgFlow = ipAllFlow / passEpCount;
-                    BreathList[fwLen - 1] = br;
+                    BreathList[breathCount - 1] = br;
                 }
             }
-            List<int> yc = new List<int>();
-            float iparvg = 0;
-            float jb = 0;
+            List<int> removeIndex = new List<int>();
+            float avgFlow = 0;
+            float ratio = 0;
             // A breath is marked as spurious when the average inspiratory flow of the last five
             // breaths is more than 1.4 times that of the breath eight ahead. The breaths that
             // follow are collected until the ratio recovers or 300 samples (30 s) pass.
             for (int i = 5; i < BreathList.Count -10; i++)
             {
-                iparvg = iparvg + BreathList[i - 4].iIpAvgFlow;
-                iparvg = iparvg + BreathList[i - 3].iIpAvgFlow;
-                iparvg = iparvg + BreathList[i - 2].iIpAvgFlow;
-                iparvg = iparvg + BreathList[i - 1].iIpAvgFlow;
-                iparvg = iparvg + BreathList[i - 0].iIpAvgFlow;
+                avgFlow = avgFlow + BreathList[i - 4].iIpAvgFlow;
+                avgFlow = avgFlow + BreathList[i - 3].iIpAvgFlow;
+                avgFlow = avgFlow + BreathList[i - 2].iIpAvgFlow;
+                avgFlow = avgFlow + BreathList[i - 1].iIpAvgFlow;
+                avgFlow = avgFlow + BreathList[i - 0].iIpAvgFlow;
 
-                iparvg = iparvg / 5;
-                jb = iparvg / BreathList[i + 8].iIpAvgFlow;
-                if (jb > 1.4)
+                avgFlow = avgFlow / 5;
+                ratio = avgFlow / BreathList[i + 8].iIpAvgFlow;
+                if (ratio > 1.4)
                 {
                     for (int j = i + 8; j < BreathList.Count - 10; j++)
                     {
-                        if (iparvg / BreathList[j].iIpAvgFlow < 1.4)
+                        if (avgFlow / BreathList[j].iIpAvgFlow < 1.4)
                         {
                             i = j;
                             break;
@@ -2098,24 +2098,24 @@ namespace DRATEREX.Analysis
                             i = j - 8;
                             break;
                         }
-                        yc.Add(j);
+                        removeIndex.Add(j);
                     }
                 }
 
-                iparvg = 0;
+                avgFlow = 0;
             }
             // Removal runs from the end so that earlier indices stay valid. Each removed breath's
             // neighbour is joined to the breath after it.
-            for (int i = yc.Count - 1; i >= 0; i--)
+            for (int i = removeIndex.Count - 1; i >= 0; i--)
             {
-                if (yc[i] + 1 >= (BreathList.Count - 1))
+                if (removeIndex[i] + 1 >= (BreathList.Count - 1))
                 {
                     continue;
                 }
-                TBreath br = BreathList[(yc[i] - 1)];
-                br.iNextInsp = (BreathList[yc[i] + 1].iInsp);
-                BreathList[(yc[i] - 1)] = br;
-                BreathList.Remove(BreathList[yc[i]]);
+                TBreath br = BreathList[(removeIndex[i] - 1)];
+                br.iNextInsp = (BreathList[removeIndex[i] + 1].iInsp);
+                BreathList[(removeIndex[i] - 1)] = br;
+                BreathList.Remove(BreathList[removeIndex[i]]);
             }
             // The last breath is dropped because it has no next inspiration.
             if (BreathList.Count > 1)
@@ -2134,8 +2134,8 @@ namespace DRATEREX.Analysis
             insp = false;
             exp = true;
             InspExpList = new float[fwList.Length];
-            int n = 0;
-            int bv = 0;
+            int breathCount = 0;
+            int lossCount = 0;
             for (int i = 10; i < fwList.Length - 2; i++)
             {
                 fmV1 = fwList[i - 1];//修改后的流量值
@@ -2145,25 +2145,25 @@ namespace DRATEREX.Analysis
                 InspExpList[i] = 0;
                 if (fwList[i] == 0)
                 {
-                    bv = bv + 1;
+                    lossCount = lossCount + 1;
                 }
                 if (fdlLevel - fmV1 > 0.1 && ffm1 - ipVolume >= 0 && exp)
                 {
                     InspExpList[i] = 1;
                     insp = true;
                     exp = false;
-                    n = n + 1;
+                    breathCount = breathCount + 1;
                     BreathList.Add(new TBreath { iInsp = i, iLeak = fmV1, blockId = blockFLine.First(T => T.Value > i).Key });
-                    if (n > 1)
+                    if (breathCount > 1)
                     {
-                        TBreath br = BreathList[n - 2];
-                        br.iNextInsp = (i - bv);
-                        BreathList[n - 2] = br;
-                        br.iBPM = (float)(600.0 / ((BreathList[n - 2].iNextInsp - BreathList[n - 2].iInsp)));
-                        BreathList[n - 2] = br;
-                        br.iMV = BreathList[n - 2].iBPM * BreathList[n - 2].iTV;
-                        BreathList[n - 2] = br;
-                        bv = 0;
+                        TBreath br = BreathList[breathCount - 2];
+                        br.iNextInsp = (i - lossCount);
+                        BreathList[breathCount - 2] = br;
+                        br.iBPM = (float)(600.0 / ((BreathList[breathCount - 2].iNextInsp - BreathList[breathCount - 2].iInsp)));
+                        BreathList[breathCount - 2] = br;
+                        br.iMV = BreathList[breathCount - 2].iBPM * BreathList[breathCount - 2].iTV;
+                        BreathList[breathCount - 2] = br;
+                        lossCount = 0;
                     }
                 }
                 if (insp)
@@ -2179,8 +2179,8 @@ namespace DRATEREX.Analysis
                     InspExpList[i] = 2;
                     insp = false;
                     exp = true;
-                    if (n > BreathList.Count) continue;
-                    TBreath br = BreathList[n - 1];
+                    if (breathCount > BreathList.Count) continue;
+                    TBreath br = BreathList[breathCount - 1];
                     br.iExp = i;
                     if (DataVer == 1)
                     {
@@ -2190,7 +2190,7 @@ namespace DRATEREX.Analysis
                     {
                         br.iTV = (int)Math.Round(passIpCount * 1.0 / 2.0);
                     }
-                    BreathList[n - 1] = br;
+                    BreathList[breathCount - 1] = br;
                 }
             }
             if (BreathList.Count > 0)
@@ -2229,23 +2229,23 @@ namespace DRATEREX.Analysis
                 if ((brList[i].iNextInsp - brList[i].iExp > 95) &&
                     (brList[i].iNextInsp - brList[i].iExp < 495) && (brList[i].iLeak < 700))
                 {
-                    TEvent evc;
-                    evc = new TEvent();
+                    TEvent evt;
+                    evt = new TEvent();
                     //CSA和OSA的判断条件，通过前后的潮气量来判断
                     if (brList[i - 1].iTV > brList[i].iTV & brList[i + 1].iTV < brList[i + 2].iTV &
                         (brList[i].iNextInsp - brList[i].iExp < 150))
                     {
-                        evc.iType = ET_CSA;
+                        evt.iType = ET_CSA;
                     }
                     else
                     {
-                        evc.iType = ET_OSA;
+                        evt.iType = ET_OSA;
                     }
                     // The event starts after a wait as long as the breath's inspiration.
-                    evc.iStart = brList[i].iExp + (brList[i].iExp - brList[i].iInsp);
-                    evc.iLen = (ushort)(brList[i + 1].iInsp - evc.iStart);
-                    evc.BlockID = (byte)brList[i].blockId;
-                    EventList.Add(evc);
+                    evt.iStart = brList[i].iExp + (brList[i].iExp - brList[i].iInsp);
+                    evt.iLen = (ushort)(brList[i + 1].iInsp - evt.iStart);
+                    evt.BlockID = (byte)brList[i].blockId;
+                    EventList.Add(evt);
                 }
             }
         }

@@ -99,11 +99,11 @@ namespace DRATEREX.Analysis
 
         public EventFile(string fileName, FileMode mode)
         {
-            string areaName = Path.GetExtension(fileName).ToUpper();
+            string extension = Path.GetExtension(fileName).ToUpper();
 
             // For any other extension file and Events stay null, and every other member then
             // throws on use.
-            if (areaName == ".EVT")
+            if (extension == ".EVT")
             {
                 file = new FileStream(fileName, mode);
                 Events = new List<TEvent>();
