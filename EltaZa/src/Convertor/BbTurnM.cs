@@ -27,7 +27,6 @@ namespace EltaZa.Convertor
 
     class InterfaceConverter:IValueConverter
     {
-        private string path = Libs.Utils.GetLanguagePath();
         public object Convert(object value, Type targetType, object parameter,
             CultureInfo culture)
         {

@@ -1,4 +1,3 @@
-using EltaZa.Libs;
 using System;
 using System.Globalization;
 using System.Windows;
@@ -11,7 +10,6 @@ namespace EltaZa.Convertor
         public object Convert(object value, Type targetType, object parameter,
             CultureInfo culture)
         {
-            string path = Utils.GetLanguagePath();
             // A null value, like any code other than "1" or "2", displays as empty.
             if (value == null) return "";
             if (value.ToString() == "1")

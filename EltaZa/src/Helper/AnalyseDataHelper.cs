@@ -360,8 +360,6 @@ namespace EltaZa.Helper
         {
             // Without a stream there is no report to send.
             if (fs == null) return;
-            //本地存储文件路径
-            string savePath = ConfigurationManager.AppSettings["UploadPath"];
             string WebApi = ConfigurationManager.AppSettings["WebApi"];
             string url = WebApi + "wpf/uploadReportFile";
             //将参数放入集合以利于线程池调用的方法

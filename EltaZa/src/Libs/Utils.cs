@@ -84,8 +84,6 @@ namespace EltaZa.Libs
             // Null and empty give an empty string. Any other value except "0", such as "1" or "2",
             // maps to the second resource.
             if (value == null || value == "") return "";
-
-            string path = GetLanguagePath();
             return value.ToString() == "0" ? Application.Current.Resources["sPatientInfoM"].ToString() : Application.Current.Resources["sPatientInfoW"].ToString();
         }
         #endregion
@@ -268,7 +266,6 @@ namespace EltaZa.Libs
             }
             catch (System.Net.Sockets.SocketException)
             {
-                string path = GetLanguagePath();
                 MyMessageBox.Show(Application.Current.Resources["NetworkException"].ToString());
                 return false;
             }

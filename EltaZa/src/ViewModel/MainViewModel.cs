@@ -63,7 +63,6 @@ namespace EltaZa.ViewModel
 
         private void _SignInButtonYes(object obj)
         {
-            string path = Utils.GetLanguagePath();
             var user = WebApi.Login(SignInUserName, SignInPassword);
             if (user == null)
             {
@@ -253,7 +252,6 @@ namespace EltaZa.ViewModel
 
         private void _RegisterBtnSubmit(object obj)
         {
-            string path = Utils.GetLanguagePath();
             if (string.IsNullOrEmpty(UserName))
             {
                 MyMessageBox.Show(App.Current.Resources["WrongAccount"].ToString());

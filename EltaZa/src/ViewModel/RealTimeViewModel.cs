@@ -276,7 +276,6 @@ namespace EltaZa.ViewModel
             // stopped.
             MessengerInstance.Register<string>(this, "GetRealTimeData", (analyseId) =>
             {
-                Random T = new Random();
                 try
                 {
                     var ArTemp = dataHelper.GetRealTimeData(analyseId, (err) =>
@@ -549,7 +548,6 @@ namespace EltaZa.ViewModel
         /// </summary>
         void InitMyTerm()
         {
-            string P = Utils.GetLanguagePath();
             TimeTrigger = App.Current.Resources["TimeTrigger"].ToString();
             SelfTrigger = App.Current.Resources["SelfTrigger"].ToString();
             Term t1 = new Term();
