@@ -9,7 +9,7 @@ namespace EltaZa.Model
         string title;
         string key;
         string subtitle;
-        string company;
+        string unit;
         string type;
         List<string> labels = new List<string>();
         List<string> yAxis = new List<string>();
@@ -108,14 +108,14 @@ namespace EltaZa.Model
             }
         }
 
-        public string Company
+        public string Unit
         {
-            get => company;
+            get => unit;
             set
             {
-                if (string.Equals(company, value))
+                if (string.Equals(unit, value))
                     return;
-                company = value;
+                unit = value;
                 RaisePropertyChanged();
             }
         }

@@ -1017,7 +1017,7 @@ namespace EltaZa.ViewModel
                     caseColumnSeroes.Key = "lvFileDuration";
                     caseColumnSeroes.Title = "Duration";
                     caseColumnSeroes.Subtitle = "Duration Bar";
-                    caseColumnSeroes.Company = "(Hours)";
+                    caseColumnSeroes.Unit = "(Hours)";
                     caseColumnSeroes.Fill = "#20ff00";
                     caseColumnSeroes.YAxis = new List<string> { "24", "20", "16", "12", "8", "4", "0" };
                     break;
@@ -1025,7 +1025,7 @@ namespace EltaZa.ViewModel
                     caseColumnSeroes.Key = "lvFileAvgPress";
                     caseColumnSeroes.Title = "Avg Pressure";
                     caseColumnSeroes.Subtitle = "Avg Press Bar";
-                    caseColumnSeroes.Company = "(cmH2O)";
+                    caseColumnSeroes.Unit = "(cmH2O)";
                     caseColumnSeroes.Fill = "#00fffc";
                     caseColumnSeroes.YAxis = new List<string> { "25","20", "15", "10", "5", "0" };
                     break;
@@ -1033,7 +1033,7 @@ namespace EltaZa.ViewModel
                     caseColumnSeroes.Key = "lvFileAHI";
                     caseColumnSeroes.Title = "AHI";
                     caseColumnSeroes.Subtitle = "AHI Bar";
-                    caseColumnSeroes.Company = "";
+                    caseColumnSeroes.Unit = "";
                     caseColumnSeroes.Fill = "#008cff";
                     caseColumnSeroes.YAxis = new List<string> { "30", "25", "20", "15", "10", "5", "0" };
                     break;
@@ -1041,7 +1041,7 @@ namespace EltaZa.ViewModel
                     caseColumnSeroes.Key = "lvFileP90";
                     caseColumnSeroes.Title = "P90";
                     caseColumnSeroes.Subtitle = "Avg Press Bar";
-                    caseColumnSeroes.Company = "(cmH2O)";
+                    caseColumnSeroes.Unit = "(cmH2O)";
                     caseColumnSeroes.Fill = "#ffa6ff";
                     caseColumnSeroes.YAxis = new List<string> { "25", "20", "15", "10", "5", "0" };
                     break;
@@ -1049,7 +1049,7 @@ namespace EltaZa.ViewModel
                     caseColumnSeroes.Key = "lvFileP95";
                     caseColumnSeroes.Title = "P95";
                     caseColumnSeroes.Subtitle = "Avg Press Bar";
-                    caseColumnSeroes.Company = "(cmH2O)";
+                    caseColumnSeroes.Unit = "(cmH2O)";
                     caseColumnSeroes.Fill = "#FFE153";
                     caseColumnSeroes.YAxis = new List<string> { "25", "20", "15", "10", "5", "0" };
                     break;

@@ -236,7 +236,7 @@ namespace EltaZa.ViewModel
             public int Id { get; set; }
             public string Title { get; set; }
             public int Max { get; set; }
-            public string Company { get; set; }
+            public string Unit { get; set; }
             public string Value { get; set; }
         }
         private List<byte> DataList
@@ -556,7 +556,7 @@ namespace EltaZa.ViewModel
             Term t4 = new Term();
             t1.Title = App.Current.Resources["sPressure"].ToString();
             t1.Id = 1;
-            t1.Company = "cmH20";
+            t1.Unit = "cmH20";
             t1.Value = "0.1";
             t1.Yaxis.Add("0");
             t1.Yaxis.Add("10");
@@ -567,7 +567,7 @@ namespace EltaZa.ViewModel
 
             t2.Title = App.Current.Resources["sAirflow"].ToString();
             t2.Id = 2;
-            t2.Company = "L/min";
+            t2.Unit = "L/min";
             t2.Value = "0";
             t2.Yaxis.Add("0");
             t2.Yaxis.Add("100");
@@ -577,7 +577,7 @@ namespace EltaZa.ViewModel
 
             t3.Title = App.Current.Resources["Capacity"].ToString();
             t3.Id = 3;
-            t3.Company = "ML";
+            t3.Unit = "ML";
             t3.Value = "0";
             t3.Yaxis.Add("0");
             t3.Yaxis.Add("500");
@@ -585,7 +585,7 @@ namespace EltaZa.ViewModel
             t3.Max = 10000;
             t4.Title = "PPG";
             t4.Id = 4;
-            t4.Company = "";
+            t4.Unit = "";
             t4.Value = "0";
             t4.Yaxis.Add("0");
             t4.Yaxis.Add("150");

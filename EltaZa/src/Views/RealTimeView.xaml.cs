@@ -183,8 +183,8 @@ namespace EltaZa.Views
                             System.Drawing.SizeF stringSize = g.MeasureString(list[i].Title, font);
                             g.DrawString(list[i].Title, font, solidBrush, (paddingLeft - stringSize.Width) / 4, i * y_item + ot);
                             font = NewFont("微软雅黑", 10.0f);
-                            System.Drawing.SizeF addStringSize = g.MeasureString(list[i].Company, font);
-                            g.DrawString(list[i].Company, font, solidBrush, (paddingLeft - addStringSize.Width) / 4, i * y_item + ot + 25);
+                            System.Drawing.SizeF addStringSize = g.MeasureString(list[i].Unit, font);
+                            g.DrawString(list[i].Unit, font, solidBrush, (paddingLeft - addStringSize.Width) / 4, i * y_item + ot + 25);
 
 
                             //存储Y轴2个点位置
