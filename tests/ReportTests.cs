@@ -41,24 +41,24 @@ namespace EltaZa.Tests
                 word.AddImage(Jpg(chart, 1046, 280), chart, 523, 140);
 
             // Two nights: one row is added to the template's empty one, as wordToTemplate does.
-            Table tb1 = word.GetAllTable()[4];
-            Row row = new Row(tb1.Document);
-            tb1.Rows.Add(row);
-            for (int i = 0; i < 10; i++) row.AppendChild(new Cell(tb1.Document));
+            Table table = word.GetAllTable()[4];
+            Row row = new Row(table.Document);
+            table.Rows.Add(row);
+            for (int i = 0; i < 10; i++) row.AppendChild(new Cell(table.Document));
             string[][] nights = { new[] { "15-03-2023", "6:0:0" }, new[] { "16-03-2023", "7:30:0" } };
             for (int n = 0; n < 2; n++)
             {
                 for (int c = 0; c < 10; c++)
                 {
-                    // CaseListView.Test1's cell paragraph (its class needs WPF to load).
-                    var paragraph = new Aspose.Words.Paragraph(tb1.Document);
+                    // CaseListView.CreateCellParagraph's cell paragraph (its class needs WPF to load).
+                    var paragraph = new Aspose.Words.Paragraph(table.Document);
                     paragraph.ParagraphFormat.LineSpacing = 18;
                     paragraph.ParagraphFormat.Alignment = Aspose.Words.ParagraphAlignment.Center;
-                    paragraph.AppendChild(new Aspose.Words.Run(tb1.Document, c < 2 ? nights[n][c] : "v" + c));
-                    tb1.Rows[n + 1].Cells[c].RemoveAllChildren();
-                    tb1.Rows[n + 1].Cells[c].AppendChild(paragraph);
+                    paragraph.AppendChild(new Aspose.Words.Run(table.Document, c < 2 ? nights[n][c] : "v" + c));
+                    table.Rows[n + 1].Cells[c].RemoveAllChildren();
+                    table.Rows[n + 1].Cells[c].AppendChild(paragraph);
                 }
-                foreach (Aspose.Words.Run run in tb1.Rows[n + 1].GetChildNodes(Aspose.Words.NodeType.Run, true))
+                foreach (Aspose.Words.Run run in table.Rows[n + 1].GetChildNodes(Aspose.Words.NodeType.Run, true))
                 {
                     run.Font.Name = "微软雅黑";
                     run.Font.Size = 9;

@@ -166,19 +166,19 @@ namespace EltaZa.Views
                     // Values above the axis maximum are clipped to the plot height.
                     barValue_height = barValue_height > Height ? Height : barValue_height;
                     
-                    using (Bitmap button = new Bitmap(SimpleFilesTool.ProgramRootDirectory +"\\fillColor.png"))
+                    using (Bitmap fillColor = new Bitmap(SimpleFilesTool.ProgramRootDirectory +"\\fillColor.png"))
                     {
                         // The bar colour is sampled from fillColor.png at a column proportional to
                         // the value. For example, value 6 with max 12 on a 200-pixel-wide image
                         // reads column 100. The column is clamped to 1..width-1, and row 10 is
                         // read, so the image must be at least 11 pixels tall.
-                        var scaleValue = barValues[i] * button.Width / maxYaxis;
+                        var scaleValue = barValues[i] * fillColor.Width / maxYaxis;
                         scaleValue = scaleValue < 1 ? 1 : scaleValue;
-                        scaleValue = (scaleValue > button.Width - 1) ? button.Width - 1 : scaleValue;
+                        scaleValue = (scaleValue > fillColor.Width - 1) ? fillColor.Width - 1 : scaleValue;
 
-                        Color clooList = button.GetPixel((int)scaleValue, 10);
+                        Color barColor = fillColor.GetPixel((int)scaleValue, 10);
                          
-                        var b = new SolidBrush(clooList);
+                        var b = new SolidBrush(barColor);
                         var re = new System.Drawing.Rectangle((int)x, (int)(Height + offset_top - barValue_height), (int)barWidth, (int)barValue_height);
                         g.FillRectangle(b, re);
                         b.Dispose();
@@ -319,8 +319,8 @@ namespace EltaZa.Views
                     item.Close();
                 }
             }
-            var myWords = new DetailsView(file);
-            myWords.Show();
+            var detailsView = new DetailsView(file);
+            detailsView.Show();
         }
 
         /// <summary>
@@ -336,11 +336,11 @@ namespace EltaZa.Views
             curentImgType = caseListModel.caseColumnSeroes.Type;
             // The order matters only through the counter in DrawBarImg. Each _setType call is
             // expected to lead to one download draw, and exactly five of them trigger the report.
-            List<string> ss = new List<string> { "Duration", "Pressure", "AHI", "P90", "P95" };
+            List<string> types = new List<string> { "Duration", "Pressure", "AHI", "P90", "P95" };
 
-            for (int i = 0; i < ss.Count; i++)
+            for (int i = 0; i < types.Count; i++)
             {
-                caseListModel._setType(ss[i],"下载图片");
+                caseListModel._setType(types[i],"下载图片");
             }
         }
 
@@ -360,8 +360,8 @@ namespace EltaZa.Views
             string outPath = dir + "\\" + repListReport + ".docx";
 
             // If the target document is open elsewhere, the user is told and nothing is written.
-            bool file = Utils.IsFileInUse(outPath);
-            if (file)
+            bool inUse = Utils.IsFileInUse(outPath);
+            if (inUse)
             {
                 MyMessageBox.Show(System.Windows.Application.Current.Resources["tips3"].ToString());
                 return;
@@ -456,91 +456,91 @@ namespace EltaZa.Views
             {
                 int dataSourceCount = CaseList.Count;
                 // Row 0 is the template header, so data starts at row 1.
-                int firStart = 1;
+                int rowIndex = 1;
                 var tables = word.GetAllTable();
                 var curentLanguage = System.Windows.Application.Current.Resources["language"].ToString();
 
                 // The session table is the fifth table in the template. It is expected to have a
                 // header row and one empty data row with 10 cells, so Count-1 rows are added.
                 int ordered_index = 4;
-                Table tb1 = tables[ordered_index];
+                Table table = tables[ordered_index];
 
                 for (int rowCountIndex = 1; rowCountIndex < dataSourceCount; rowCountIndex++)
                 {
                     //格式复制
-                    Row row = new Row(tb1.Document);
-                    tb1.Rows.Add(row);
+                    Row row = new Row(table.Document);
+                    table.Rows.Add(row);
 
                     // Ten cells match the ten columns filled below and in the grid.
                     for (int colCountIndex = 0; colCountIndex < 10; colCountIndex++)
                     {
-                        row.AppendChild(new Cell(tb1.Document));
+                        row.AppendChild(new Cell(table.Document));
                     }
                 }
 
                 //赋值
-                foreach (CaseDataGrid dataModel1 in CaseList)
+                foreach (CaseDataGrid caseRow in CaseList)
                 {
-                    Paragraph paragraph1;
-                    paragraph1 = Test1(tb1);
-                    paragraph1.AppendChild(new Run(tb1.Document, dataModel1.Date.ToString("dd-MM-yyyy")));
+                    Paragraph paragraph;
+                    paragraph = CreateCellParagraph(table);
+                    paragraph.AppendChild(new Run(table.Document, caseRow.Date.ToString("dd-MM-yyyy")));
                     // This clears the template cell's existing paragraph so each cell holds only
                     // the new value.
-                    tb1.Rows[firStart].Cells[0].RemoveAllChildren();
-                    tb1.Rows[firStart].Cells[0].AppendChild(paragraph1);
+                    table.Rows[rowIndex].Cells[0].RemoveAllChildren();
+                    table.Rows[rowIndex].Cells[0].AppendChild(paragraph);
 
-                    paragraph1 = Test1(tb1);
-                    paragraph1.AppendChild(new Run(tb1.Document, dataModel1.Duration.ToString()));
-                    tb1.Rows[firStart].Cells[1].RemoveAllChildren();
-                    tb1.Rows[firStart].Cells[1].AppendChild(paragraph1);
+                    paragraph = CreateCellParagraph(table);
+                    paragraph.AppendChild(new Run(table.Document, caseRow.Duration.ToString()));
+                    table.Rows[rowIndex].Cells[1].RemoveAllChildren();
+                    table.Rows[rowIndex].Cells[1].AppendChild(paragraph);
 
-                    paragraph1 = Test1(tb1);
-                    paragraph1.AppendChild(new Run(tb1.Document, dataModel1.AvgPress.ToString()));
-                    tb1.Rows[firStart].Cells[2].RemoveAllChildren();
-                    tb1.Rows[firStart].Cells[2].AppendChild(paragraph1);
+                    paragraph = CreateCellParagraph(table);
+                    paragraph.AppendChild(new Run(table.Document, caseRow.AvgPress.ToString()));
+                    table.Rows[rowIndex].Cells[2].RemoveAllChildren();
+                    table.Rows[rowIndex].Cells[2].AppendChild(paragraph);
 
-                    paragraph1 = Test1(tb1);
-                    paragraph1.AppendChild(new Run(tb1.Document, dataModel1.MaxPress.ToString()));
-                    tb1.Rows[firStart].Cells[3].RemoveAllChildren();
-                    tb1.Rows[firStart].Cells[3].AppendChild(paragraph1);
+                    paragraph = CreateCellParagraph(table);
+                    paragraph.AppendChild(new Run(table.Document, caseRow.MaxPress.ToString()));
+                    table.Rows[rowIndex].Cells[3].RemoveAllChildren();
+                    table.Rows[rowIndex].Cells[3].AppendChild(paragraph);
 
-                    paragraph1 = Test1(tb1);
-                    paragraph1.AppendChild(new Run(tb1.Document, dataModel1.AHI.ToString()));
-                    tb1.Rows[firStart].Cells[4].RemoveAllChildren();
-                    tb1.Rows[firStart].Cells[4].AppendChild(paragraph1);
+                    paragraph = CreateCellParagraph(table);
+                    paragraph.AppendChild(new Run(table.Document, caseRow.AHI.ToString()));
+                    table.Rows[rowIndex].Cells[4].RemoveAllChildren();
+                    table.Rows[rowIndex].Cells[4].AppendChild(paragraph);
 
-                    paragraph1 = Test1(tb1);
-                    paragraph1.AppendChild(new Run(tb1.Document, dataModel1.Apnea.ToString()));
-                    tb1.Rows[firStart].Cells[5].RemoveAllChildren();
-                    tb1.Rows[firStart].Cells[5].AppendChild(paragraph1);
+                    paragraph = CreateCellParagraph(table);
+                    paragraph.AppendChild(new Run(table.Document, caseRow.Apnea.ToString()));
+                    table.Rows[rowIndex].Cells[5].RemoveAllChildren();
+                    table.Rows[rowIndex].Cells[5].AppendChild(paragraph);
 
-                    paragraph1 = Test1(tb1);
-                    paragraph1.AppendChild(new Run(tb1.Document, dataModel1.P90.ToString()));
-                    tb1.Rows[firStart].Cells[6].RemoveAllChildren();
-                    tb1.Rows[firStart].Cells[6].AppendChild(paragraph1);
+                    paragraph = CreateCellParagraph(table);
+                    paragraph.AppendChild(new Run(table.Document, caseRow.P90.ToString()));
+                    table.Rows[rowIndex].Cells[6].RemoveAllChildren();
+                    table.Rows[rowIndex].Cells[6].AppendChild(paragraph);
 
-                    paragraph1 = Test1(tb1);
-                    paragraph1.AppendChild(new Run(tb1.Document, dataModel1.P95.ToString()));
-                    tb1.Rows[firStart].Cells[7].RemoveAllChildren();
-                    tb1.Rows[firStart].Cells[7].AppendChild(paragraph1);
+                    paragraph = CreateCellParagraph(table);
+                    paragraph.AppendChild(new Run(table.Document, caseRow.P95.ToString()));
+                    table.Rows[rowIndex].Cells[7].RemoveAllChildren();
+                    table.Rows[rowIndex].Cells[7].AppendChild(paragraph);
 
-                    paragraph1 = Test1(tb1);
-                    paragraph1.AppendChild(new Run(tb1.Document, dataModel1.LeakageAvg.ToString("0.0")));
-                    tb1.Rows[firStart].Cells[8].RemoveAllChildren();
-                    tb1.Rows[firStart].Cells[8].AppendChild(paragraph1);
+                    paragraph = CreateCellParagraph(table);
+                    paragraph.AppendChild(new Run(table.Document, caseRow.LeakageAvg.ToString("0.0")));
+                    table.Rows[rowIndex].Cells[8].RemoveAllChildren();
+                    table.Rows[rowIndex].Cells[8].AppendChild(paragraph);
 
-                    paragraph1 = Test1(tb1);
-                    paragraph1.AppendChild(new Run(tb1.Document, dataModel1.MaskFit.ToString()));
-                    tb1.Rows[firStart].Cells[9].RemoveAllChildren();
-                    tb1.Rows[firStart].Cells[9].AppendChild(paragraph1);
+                    paragraph = CreateCellParagraph(table);
+                    paragraph.AppendChild(new Run(table.Document, caseRow.MaskFit.ToString()));
+                    table.Rows[rowIndex].Cells[9].RemoveAllChildren();
+                    table.Rows[rowIndex].Cells[9].AppendChild(paragraph);
 
                     // The row's text is set in 9-point 微软雅黑 on its own runs.
-                    foreach (Run run in tb1.Rows[firStart].GetChildNodes(NodeType.Run, true))
+                    foreach (Run run in table.Rows[rowIndex].GetChildNodes(NodeType.Run, true))
                     {
                         run.Font.Name = "微软雅黑";
                         run.Font.Size = 9;
                     }
-                    firStart++;
+                    rowIndex++;
                 }
             }
 
@@ -599,19 +599,19 @@ namespace EltaZa.Views
 
             Brush sbrush = new SolidBrush(System.Drawing.Color.Black);
             Brush[] brushs = new Brush[4] { new SolidBrush(System.Drawing.Color.Green), new SolidBrush(System.Drawing.Color.LawnGreen), new SolidBrush(System.Drawing.Color.NavajoWhite), new SolidBrush(System.Drawing.Color.Orange) };
-            float falStartAngle = 0;
+            float startAngle = 0;
             Font fontTop = new Font("微软雅黑", 14);
             Font fontRate = new Font("微软雅黑", 10);
 
 
-            for (int Prvaluei = 0; Prvaluei < exceedHour.Count; Prvaluei++)
+            for (int i = 0; i < exceedHour.Count; i++)
             {
                 // Each slice's sweep is proportional to its share. For example, counts 10, 5, 3
                 // and 2 (total 20) give 180, 90, 54 and 36 degrees. exceedHour is read as four
                 // entries matching the four brushes and labels.
-                float falswapsweepAngle = Convert.ToSingle((360f / Convert.ToSingle(allHoursRate)) * Convert.ToSingle(exceedHour[Prvaluei]));
-                graphics.FillPie(brushs[Prvaluei], x_left, y_top, radius_length, re_height, falStartAngle, falswapsweepAngle);
-                falStartAngle += falswapsweepAngle;
+                float sweepAngle = Convert.ToSingle((360f / Convert.ToSingle(allHoursRate)) * Convert.ToSingle(exceedHour[i]));
+                graphics.FillPie(brushs[i], x_left, y_top, radius_length, re_height, startAngle, sweepAngle);
+                startAngle += sweepAngle;
             }
 
             SizeF sf = graphics.MeasureString(avgHourString, fontTop); //测试打印出的汉字所占的区域大小，  
@@ -653,12 +653,12 @@ namespace EltaZa.Views
         /// because a node can sit in only one place in the document. Its text gets its 9-point font
         /// on the runs, since the paragraph's style is shared by the whole document.
         /// </summary>
-        internal static Paragraph Test1(Table tb1)
+        internal static Paragraph CreateCellParagraph(Table table)
         {
-            Paragraph p1 = new Paragraph(tb1.Document);
-            p1.ParagraphFormat.LineSpacing = 18;
-            p1.ParagraphFormat.Alignment = ParagraphAlignment.Center;
-            return p1;
+            Paragraph paragraph = new Paragraph(table.Document);
+            paragraph.ParagraphFormat.LineSpacing = 18;
+            paragraph.ParagraphFormat.Alignment = ParagraphAlignment.Center;
+            return paragraph;
         }
         #endregion
     }
