@@ -556,9 +556,9 @@ namespace EltaZa.ViewModel
                                     // carries the recording's clock time, not the file-name date.
                                     var blockInfo = analysisFile.BlockList[0];
 
-                                    CaseDataGrid caseString = new CaseDataGrid();
-                                    caseString.ID = 0;
-                                    caseString.Date = new DateTime(blockInfo.iStartYear, blockInfo.iStartMon,
+                                    CaseDataGrid caseRow = new CaseDataGrid();
+                                    caseRow.ID = 0;
+                                    caseRow.Date = new DateTime(blockInfo.iStartYear, blockInfo.iStartMon,
                                         blockInfo.iStartDay, blockInfo.iStartHour, blockInfo.iStartMinute,
                                         blockInfo.iStartSec);
 
@@ -570,44 +570,44 @@ namespace EltaZa.ViewModel
                                     // Whole days are folded into the hour count, so a span over 24
                                     // h shows as 25:… rather than wrapping.
                                     int hours = timeSpan.Days * 24 + timeSpan.Hours;
-                                    caseString.Duration = hours.ToString() + ":" + timeSpan.Minutes.ToString() + ":" + timeSpan.Seconds.ToString();
+                                    caseRow.Duration = hours.ToString() + ":" + timeSpan.Minutes.ToString() + ":" + timeSpan.Seconds.ToString();
                                     // Fractional hours feed the chart and the totals. For example,
                                     // 7 h 30 min 0 s gives 7 + 1800/3600 = 7.5.
-                                    caseString.Hours = (hours + ((timeSpan.Minutes * 60 + timeSpan.Seconds) / (60d * 60d)));
+                                    caseRow.Hours = (hours + ((timeSpan.Minutes * 60 + timeSpan.Seconds) / (60d * 60d)));
                                     // These analysis figures are stored in tenths and are scaled
                                     // down here. TV, IE and MV are copied unscaled; IE is divided
                                     // by 10 only when averaged.
-                                    caseString.AvgPress = analysisFile.PressAvg / 10.0;
-                                    caseString.MaxPress = analysisFile.PressMax / 10.0;
-                                    caseString.AHI = analysisFile.mAI;
-                                    caseString.Apnea = analysisFile.mOSACount + analysisFile.mCSACount;
-                                    caseString.P50 = analysisFile.PressP50 / 10.0;
-                                    caseString.P90 = analysisFile.PressP90 / 10.0;
-                                    caseString.P95 = analysisFile.PressP95 / 10.0;
-                                    caseString.Leakage95 = analysisFile.LeakageP95 / 10.0;
-                                    caseString.Leakage90 = analysisFile.LeakageP90 / 10.0;
-                                    caseString.Leakage50 = analysisFile.LeakageP50 / 10.0;
-                                    caseString.TV95 = analysisFile.TV_P95;
-                                    caseString.TV90 = analysisFile.TV_P90;
-                                    caseString.TV50 = analysisFile.TV_P50;
-                                    caseString.BPM95 = analysisFile.BPM_P95 / 10.0;
-                                    caseString.BPM90 = analysisFile.BPM_P90 / 10.0;
-                                    caseString.BPM50 = analysisFile.BPM_P50 / 10.0;
-                                    caseString.IE95 = analysisFile.IE_P95;
-                                    caseString.IE90 = analysisFile.IE_P90;
-                                    caseString.IE50 = analysisFile.IE_P50;
-                                    caseString.MV95 = analysisFile.MVV_P95;
-                                    caseString.MV90 = analysisFile.MVV_P90;
-                                    caseString.MV50 = analysisFile.MVV_P50;
-                                    caseString.InspPress = analysisFile.InspPresAvg / 10.0;
-                                    caseString.ExpPress = analysisFile.ExpPresAvg / 10.0;
-                                    caseString.Path = f.FullName;
-                                    caseString.LeakageAvg = analysisFile.LeakageAvg / 10f;
+                                    caseRow.AvgPress = analysisFile.PressAvg / 10.0;
+                                    caseRow.MaxPress = analysisFile.PressMax / 10.0;
+                                    caseRow.AHI = analysisFile.mAI;
+                                    caseRow.Apnea = analysisFile.mOSACount + analysisFile.mCSACount;
+                                    caseRow.P50 = analysisFile.PressP50 / 10.0;
+                                    caseRow.P90 = analysisFile.PressP90 / 10.0;
+                                    caseRow.P95 = analysisFile.PressP95 / 10.0;
+                                    caseRow.Leakage95 = analysisFile.LeakageP95 / 10.0;
+                                    caseRow.Leakage90 = analysisFile.LeakageP90 / 10.0;
+                                    caseRow.Leakage50 = analysisFile.LeakageP50 / 10.0;
+                                    caseRow.TV95 = analysisFile.TV_P95;
+                                    caseRow.TV90 = analysisFile.TV_P90;
+                                    caseRow.TV50 = analysisFile.TV_P50;
+                                    caseRow.BPM95 = analysisFile.BPM_P95 / 10.0;
+                                    caseRow.BPM90 = analysisFile.BPM_P90 / 10.0;
+                                    caseRow.BPM50 = analysisFile.BPM_P50 / 10.0;
+                                    caseRow.IE95 = analysisFile.IE_P95;
+                                    caseRow.IE90 = analysisFile.IE_P90;
+                                    caseRow.IE50 = analysisFile.IE_P50;
+                                    caseRow.MV95 = analysisFile.MVV_P95;
+                                    caseRow.MV90 = analysisFile.MVV_P90;
+                                    caseRow.MV50 = analysisFile.MVV_P50;
+                                    caseRow.InspPress = analysisFile.InspPresAvg / 10.0;
+                                    caseRow.ExpPress = analysisFile.ExpPresAvg / 10.0;
+                                    caseRow.Path = f.FullName;
+                                    caseRow.LeakageAvg = analysisFile.LeakageAvg / 10f;
                                     // MaskFitState is used as a key into the application
                                     // resources, so the row gets the text for the current
                                     // language.
-                                    caseString.MaskFit = Application.Current.Resources[analysisFile.MaskFitState].ToString();
-                                    _caseList.Add(caseString);
+                                    caseRow.MaskFit = Application.Current.Resources[analysisFile.MaskFitState].ToString();
+                                    _caseList.Add(caseRow);
                                 }
                                 else
                                 {
@@ -657,9 +657,9 @@ namespace EltaZa.ViewModel
         /// Sorts in place by Date, descending (newest first). Month switching and the initial month
         /// choice rely on this order.
         /// </summary>
-        private void sort(List<CaseDataGrid> students)
+        private void sort(List<CaseDataGrid> list)
         {
-            students.Sort(delegate (CaseDataGrid st1, CaseDataGrid st2)
+            list.Sort(delegate (CaseDataGrid st1, CaseDataGrid st2)
             {
                 return st2.Date.CompareTo(st1.Date);
             });
@@ -777,12 +777,12 @@ namespace EltaZa.ViewModel
                 int count = DateTime.DaysInMonth(y, m);
                 for (int i = 0; i < count; i++)
                 {
-                    CaseDataGrid caseString = new CaseDataGrid();
-                    caseString.ID = i;
-                    caseString.Path = "";
-                    caseString.Date = new DateTime(y, m, (i + 1));
-                    caseString.Duration = "0";
-                    lst.Add(caseString);
+                    CaseDataGrid caseRow = new CaseDataGrid();
+                    caseRow.ID = i;
+                    caseRow.Path = "";
+                    caseRow.Date = new DateTime(y, m, (i + 1));
+                    caseRow.Duration = "0";
+                    lst.Add(caseRow);
                 }
             }
             caseList = lst;
@@ -1068,47 +1068,47 @@ namespace EltaZa.ViewModel
         {
             bitMapTime = new BitMapTime();
             bitMapTime.exceedHour = new List<int>();
-            int num1 = 0;
-            int num2 = 0;
-            int num3 = 0;
-            int num4 = 0;
+            int atLeast5 = 0;
+            int from4To5 = 0;
+            int from3To4 = 0;
+            int under3 = 0;
             double allTimeHours = 0;
 
             int choice2 = caseList.Count;
 
-            int num5 = 0;
+            int atLeast4 = 0;
             double exceedHour = 0;
             double over3 = 0;
             foreach (var item in caseList)
             {
                 if (item.Hours >= 5)
                 {
-                    num1++;
+                    atLeast5++;
                 }
                 else if (item.Hours >= 4)
                 {
-                    num2++;
+                    from4To5++;
                 }
                 else if (item.Hours >= 3)
                 {
-                    num3++;
+                    from3To4++;
                     // Nights under 4 h feed over3, so use4 is the mean length of nights under 4 h.
                     over3 += item.Hours;
                 }
                 else if (item.Hours < 3)
                 {
-                    num4++;
+                    under3++;
                     over3 += item.Hours;
                 }
-                // This counts nights of 4 h or more, so choice3 equals num1 + num2.
+                // This counts nights of 4 h or more, so choice3 equals atLeast5 + from4To5.
                 if (item.Hours >= 4)
                 {
-                    num5++;
+                    atLeast4++;
                     exceedHour += item.Hours;
                 }
                 allTimeHours += item.Hours;
             }
-            int choice4 = num3 + num4;
+            int choice4 = from3To4 + under3;
             bitMapTime.allTimeHours = allTimeHours;
             // A single night counts as a one-day range.
             if (caseList.Count == 1)
@@ -1124,7 +1124,7 @@ namespace EltaZa.ViewModel
                 bitMapTime.choice1 = Convert.ToInt32(timeSpan.TotalDays.ToString("0"));
             }
             bitMapTime.choice2 = choice2;
-            bitMapTime.choice3 = num5;
+            bitMapTime.choice3 = atLeast4;
             bitMapTime.choice4 = choice4;
             bitMapTime.pro1 = "100.0";
             // The pro figures are percentages of the days in the range. For example, 20 recorded
@@ -1141,10 +1141,10 @@ namespace EltaZa.ViewModel
             // With an empty caseList this divides by zero, the same as the averages in
             // InitCalculationAtt.
             bitMapTime.avgHour = double.Parse((allTimeHours / choice2).ToString("0.00"));
-            bitMapTime.exceedHour.Add(num1);
-            bitMapTime.exceedHour.Add(num2);
-            bitMapTime.exceedHour.Add(num3);
-            bitMapTime.exceedHour.Add(num4);
+            bitMapTime.exceedHour.Add(atLeast5);
+            bitMapTime.exceedHour.Add(from4To5);
+            bitMapTime.exceedHour.Add(from3To4);
+            bitMapTime.exceedHour.Add(under3);
 
         }
 
