@@ -271,18 +271,18 @@ namespace EltaZa.Helper
                 parm.ParamType = EnumTypeHelper.HttpParamType.FormData;
                 parm.PostParam = "userId=" + INIHelper.UserID + "&analyseId=" + analyseId + "&filePosition=" + filePosition.ToString() + "";
                 parm.Url = ConfigurationManager.AppSettings["WebApi"] + "equipment/DownRealTimeData";
-                HttpWebResponse tt = HttpHelper.GetHttpWebResponse(parm);
+                HttpWebResponse response = HttpHelper.GetHttpWebResponse(parm);
                 // A null response returns an empty array without calling errorDelegate, and
                 // filePosition is left unchanged.
-                if (tt == null) return new byte[0];
-                resStream = tt.GetResponseStream();  //发送请求并获取相应回应数据流
+                if (response == null) return new byte[0];
+                resStream = response.GetResponseStream();  //发送请求并获取相应回应数据流
 
                 // The server's FilePosition header replaces the caller's position, to be sent on
                 // the next call, once the bytes are read. A missing or non-numeric header throws
                 // into the catch block.
-                long nextPosition = long.Parse(tt.Headers["FilePosition"]);
+                long nextPosition = long.Parse(response.Headers["FilePosition"]);
                 //接收文件为空时返回0
-                int dataLength = int.Parse(tt.Headers["Content-Length"]);
+                int dataLength = int.Parse(response.Headers["Content-Length"]);
 
                 // The buffer is sized from Content-Length. A body too large for int, or a missing
                 // header, throws into the catch block, which reports it, keeps the position and

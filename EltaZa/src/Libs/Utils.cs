@@ -313,11 +313,11 @@ namespace EltaZa.Libs
         public static void closeDetailsView()
         {
             //关闭详情界面
-            foreach (Window winss in Application.Current.Windows)
+            foreach (Window window in Application.Current.Windows)
             {
-                if (winss is DetailsView)
+                if (window is DetailsView)
                 {
-                    winss.Close();
+                    window.Close();
                 }
             }
         }

@@ -270,23 +270,23 @@ namespace EltaZa.ViewModel
             }
             else
             {
-                bool a;
-                string e;
-                a = WebApi.RegistUser(UserName, Password, Phone, out e);
+                bool registered;
+                string error;
+                registered = WebApi.RegistUser(UserName, Password, Phone, out error);
 
 
-                if (!a)
+                if (!registered)
                 {
-                    string r = App.Current.Resources["OperationFailed"].ToString();
-                    if (e == "用户名已存在")
+                    string message = App.Current.Resources["OperationFailed"].ToString();
+                    if (error == "用户名已存在")
                     {
-                        r = App.Current.Resources["UserNameAlreadyExists"].ToString();
+                        message = App.Current.Resources["UserNameAlreadyExists"].ToString();
                     }
-                    if (e == "手机号已存在")
+                    if (error == "手机号已存在")
                     {
-                        r = App.Current.Resources["PhoneExist"].ToString();
+                        message = App.Current.Resources["PhoneExist"].ToString();
                     }
-                    MyMessageBox.Show(r);
+                    MyMessageBox.Show(message);
                 }
                 else
                 {

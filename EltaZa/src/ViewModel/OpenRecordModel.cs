@@ -75,15 +75,15 @@ namespace EltaZa.ViewModel
                 string[] s = Regex.Split(recordStr[i], "@@", RegexOptions.IgnoreCase);
                 if (s[0].IndexOf(".ds") != -1)
                 {
-                    OpenRecordModelData exampleModel1 = new OpenRecordModelData();
-                    exampleModel1.Index = i + 1;
+                    OpenRecordModelData record = new OpenRecordModelData();
+                    record.Index = i + 1;
 
-                    exampleModel1.Name = Path.GetFileName(s[0]);
+                    record.Name = Path.GetFileName(s[0]);
 
-                    exampleModel1.Path = s[0];
+                    record.Path = s[0];
 
-                    exampleModel1.CreatedTime = Convert.ToDateTime(s[1]);
-                    openData.Add(exampleModel1);
+                    record.CreatedTime = Convert.ToDateTime(s[1]);
+                    openData.Add(record);
                 }
             }
 

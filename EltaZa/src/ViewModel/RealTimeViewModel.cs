@@ -278,7 +278,7 @@ namespace EltaZa.ViewModel
             {
                 try
                 {
-                    var ArTemp = dataHelper.GetRealTimeData(analyseId, (err) =>
+                    var chunk = dataHelper.GetRealTimeData(analyseId, (err) =>
                     {
                         // The error callback may run off the UI thread, so the message box is
                         // marshalled onto the dispatcher.
@@ -289,10 +289,10 @@ namespace EltaZa.ViewModel
                     }, ref filePosition);
                     // The helper has already moved the position past these bytes, so every chunk
                     // that holds any is read now, however short.
-                    if (ArTemp == null || ArTemp.Length == 0)
+                    if (chunk == null || chunk.Length == 0)
                         return;
-                    DataList.AddRange(ArTemp);
-                    Analysis(ArTemp);
+                    DataList.AddRange(chunk);
+                    Analysis(chunk);
                 }
                 catch (Exception)
                 {
@@ -372,26 +372,26 @@ namespace EltaZa.ViewModel
         /// Scans the chunk for 4-byte frames: a frame starts with a byte at or above 128 followed
         /// by three bytes below 128; on any other byte the scan slides by one to resynchronise.
         /// </summary>
-        void Analysis(byte[] ArTemp2)
+        void Analysis(byte[] chunk)
         {
-            byte[] RTData = new byte[6];
+            byte[] frame = new byte[6];
             int i, d1, d2, type;
 
             int m = 0;
-            int ML = ArTemp2.Length;
+            int length = chunk.Length;
             // Stops once fewer than four bytes remain, so only a partial frame at the end is left
             // unread.
-            while (m + 3 < ML)
+            while (m + 3 < length)
             {
-                RTData[0] = ArTemp2[m];
-                RTData[1] = ArTemp2[m + 1];
-                RTData[2] = ArTemp2[m + 2];
-                RTData[3] = ArTemp2[m + 3];
-                if (RTData[0] >= 128 && RTData[1] < 128 && RTData[2] < 128 && RTData[3] < 128)
+                frame[0] = chunk[m];
+                frame[1] = chunk[m + 1];
+                frame[2] = chunk[m + 2];
+                frame[3] = chunk[m + 3];
+                if (frame[0] >= 128 && frame[1] < 128 && frame[2] < 128 && frame[3] < 128)
                 {
                     // Bits 3-6 of the lead byte give the frame type (0-15); types 0, 1, 3 and 7
                     // and above are skipped.
-                    type = DecodeType(RTData);
+                    type = DecodeType(frame);
                     switch (type)
                     {
                         case 0:
@@ -399,7 +399,7 @@ namespace EltaZa.ViewModel
                         case 1:
                             break;
                         case 2:
-                            DecodePA(RTData, out d1, out d2);
+                            DecodePA(frame, out d1, out d2);
                             // Index 0 is pressure and index 1 airflow, the order InitMyTerm adds
                             // them in, so Init must have run first.
                             TermList[0].LineValues.Add(d1);
@@ -408,14 +408,14 @@ namespace EltaZa.ViewModel
                         case 3:
                             break;
                         case 4:
-                            DecodeCP(RTData, out d1, out d2);
+                            DecodeCP(frame, out d1, out d2);
                             // Stored times ten so volume shares the integer scale; d2 of 0 selects
                             // the self-trigger label, anything else the timed one.
                             TermList[2].LineValues.Add(d1 * 10);
                             Model = d2 == 0 ? SelfTrigger : TimeTrigger;
                             break;
                         case 5:
-                            DecodeSTATE(RTData, out i, out d1);
+                            DecodeSTATE(frame, out i, out d1);
                             switch (i)
                             {
                                 // Field 0x00 opens a new breath and records where it starts on the
@@ -459,7 +459,7 @@ namespace EltaZa.ViewModel
                             }
                             break;
                         case 6:
-                            DecodeSPO(RTData, out i, out d1);
+                            DecodeSPO(frame, out i, out d1);
                             switch (i)
                             {
                                 case FF_ID_SPO_STATE:
@@ -577,7 +577,7 @@ namespace EltaZa.ViewModel
 
             t3.Title = App.Current.Resources["Capacity"].ToString();
             t3.Id = 3;
-            t3.Unit = "ML";
+            t3.Unit = "length";
             t3.Value = "0";
             t3.Yaxis.Add("0");
             t3.Yaxis.Add("500");

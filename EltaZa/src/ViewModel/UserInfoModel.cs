@@ -44,7 +44,7 @@ namespace EltaZa.ViewModel
         /// </summary>
         public UserInfo getUserConfig()
         {
-            setNoneName();
+            setNodeName();
             UserInfo user = new UserInfo();
             user.Name = INIHelper.Read(nodeName, "Name", "", filePath);
             user.Birthday = Convert.ToDateTime(INIHelper.Read(nodeName, "Birthday", "1970/1/1 0:00:00", filePath));
@@ -63,7 +63,7 @@ namespace EltaZa.ViewModel
 
         void setUserConfig()
         {
-            setNoneName();
+            setNodeName();
             INIHelper.Write(nodeName, "Name", userInfo.Name, filePath);
             // Birthday and age are written with the current culture's formatting, which
             // getUserConfig reads back through Convert.ToDateTime.
@@ -85,7 +85,7 @@ namespace EltaZa.ViewModel
         /// <summary>
         /// All profile keys live in the single userInfo section.
         /// </summary>
-        void setNoneName()
+        void setNodeName()
         {
             nodeName = "userInfo";
         }

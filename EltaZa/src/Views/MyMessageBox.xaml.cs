@@ -56,13 +56,13 @@ namespace EltaZa.Views
         }
 
         /// <summary>
-        /// With bol false this matches Show(msg), and only OK and × are shown.
+        /// With showCancel false this matches Show(msg), and only OK and × are shown.
         /// </summary>
-        public static bool? Show(string msg, bool bol)
+        public static bool? Show(string msg, bool showCancel)
         {
             MyMessageBox win = new MyMessageBox();
             win.Message = msg;
-            if (bol)
+            if (showCancel)
             {
                 win.Vis = Visibility.Visible;
             }

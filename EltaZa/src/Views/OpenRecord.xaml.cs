@@ -24,8 +24,8 @@ namespace EltaZa.Views
             string path = ((OpenRecordModelData)exDataGrid.SelectedItem).Path;
             // The record loads before any detail window closes, so a failed load keeps the current
             // view.
-            bool bol = Utils.SetRecord(path);
-            if (!bol)
+            bool recorded = Utils.SetRecord(path);
+            if (!recorded)
             {
                 MyMessageBox.Show(App.Current.Resources["tips6"].ToString());
                 return;

@@ -40,7 +40,7 @@ namespace EltaZa.Views
         {
             InitializeComponent();
             AnalyseId = analyseId;
-            Loaded += new RoutedEventHandler(DetailsView_Loaded);
+            Loaded += new RoutedEventHandler(RealTimeView_Loaded);
             Closed += new EventHandler(RealTimeView_Closed);
 
         }
@@ -50,12 +50,12 @@ namespace EltaZa.Views
         {
             InitializeComponent();
             AnalyseId = "1111111111111";
-            Loaded += new RoutedEventHandler(DetailsView_Loaded);
+            Loaded += new RoutedEventHandler(RealTimeView_Loaded);
             Closed += new EventHandler(RealTimeView_Closed);
 
         }
 
-        private void DetailsView_Loaded(object sender, RoutedEventArgs e)
+        private void RealTimeView_Loaded(object sender, RoutedEventArgs e)
         {
 
             InitTimer();
@@ -226,12 +226,12 @@ namespace EltaZa.Views
                                 //文字绘制
                                 font = NewFont("微软雅黑", 10.0f);
                                 // Labels are read in reverse, so the last one appears at the top.
-                                System.Drawing.SizeF yZhouSizeF = g.MeasureString(list[i].Yaxis[ylength - y - 1], font);
+                                System.Drawing.SizeF yLabelSize = g.MeasureString(list[i].Yaxis[ylength - y - 1], font);
 
                                 // PPG channels get grid lines but no axis labels or ticks.
                                 if (list[i].Title != "PPG")
                                 {
-                                    g.DrawString(list[i].Yaxis[ylength - y - 1], font, solidBrush, paddingLeft - 15 - yZhouSizeF.Width, (y_height - yZhouSizeF.Height / 2));
+                                    g.DrawString(list[i].Yaxis[ylength - y - 1], font, solidBrush, paddingLeft - 15 - yLabelSize.Width, (y_height - yLabelSize.Height / 2));
                                     g.DrawLine(pen, paddingLeft, y_height, paddingLeft - 13, y_height);
                                 }
                                 // Only the inner grid lines are dashed; the top and bottom edges

@@ -65,8 +65,8 @@ namespace EltaZa.Views.Components.SignInView
                         item.Close();
                     }
                 }
-                RealTimeView signalPage = new RealTimeView(dataInfo.AnalyseId);
-                signalPage.Show();
+                RealTimeView realTimeView = new RealTimeView(dataInfo.AnalyseId);
+                realTimeView.Show();
             }
             else if (dataInfo.UseState == 2)
             {
@@ -103,8 +103,8 @@ namespace EltaZa.Views.Components.SignInView
                             // details view opens.
                             if (!string.IsNullOrEmpty(localDirPath))
                             {
-                                DetailsView pageRemote = new DetailsView(localDirPath);
-                                pageRemote.Show();
+                                DetailsView detailsView = new DetailsView(localDirPath);
+                                detailsView.Show();
                             }
                             myLoding.Visibility = Visibility.Collapsed;
                         }));
@@ -174,19 +174,19 @@ namespace EltaZa.Views.Components.SignInView
                         fileInfos.Add(new FileInfo(filePath));
                 }
 
-            bool active_b = false;
+            bool mainWindowOpen = false;
             // Reuses an open MainWindow by loading the files into it, and only creates one if none
             // is open.
             foreach (Window item in Application.Current.Windows)
             {
                 if (item is MainWindow)
                 {
-                    active_b = true;
+                    mainWindowOpen = true;
 
                     (item as MainWindow).CaseListViewDataLoad("C:\\", fileInfos.ToArray());
                 }
             }
-            if (active_b == false)
+            if (mainWindowOpen == false)
             {
                 MainWindow view = new MainWindow("C:\\", fileInfos.ToArray());
                 view.Show();
