@@ -1772,7 +1772,7 @@ namespace DRATEREX.Analysis
                 {
                     sc = 0;
                     TEvent evt = EventList[j];
-                    if ((evt.iType == ET_OSA || evt.iType == ET_CSA) && evt.iValidation == 0)
+                    if ((evt.iType == ET_OSA || evt.iType == ET_CSA) && evt.iValidation == (byte)ValEvtEnum.VAL_EVT_AUTO)
                     {
                         sc = V3BreathList.FindIndex(v => v.V3Start > evt.iStart);
                         // A result of -1 (no later breath) or 0 (no earlier breath) leaves the

@@ -1508,7 +1508,7 @@ namespace DRATEREX.Analysis
                 {
                     index = 0;
                     TEvent evt = EventList[i];
-                    if ((evt.iType == ET_OSA || evt.iType == ET_CSA) && evt.iValidation == 0)
+                    if ((evt.iType == ET_OSA || evt.iType == ET_CSA) && evt.iValidation == (byte)ValEvtEnum.VAL_EVT_AUTO)
                     {
                         index = this.V3BreathList.FindIndex(v => v.V3Start > evt.iStart);
 
