@@ -1,6 +1,5 @@
 using DRATEREX.Analysis;
 using EltaZa.Helper;
-using EltaZa.Libs;
 using EltaZa.Views;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Messaging;
